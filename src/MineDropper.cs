@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+/// <summary>
+/// Holds only a transform reference set in the inspector.
+/// </summary>
+public class MineDropper : MonoBehaviour {
+    [SerializeField]
+    public Transform dropperTransform;
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Removes clothing through the nearest ClothingPanel above this object.
+/// </summary>
+public class RemoveButton : MonoBehaviour
+{
+	public void OnPressed()
+	{
+		ClothingPanel componentInParent = GetComponentInParent<ClothingPanel>();
+		// With no parent panel, the press does nothing.
+		if (componentInParent != null)
+		{
+			componentInParent.RemoveClothing();
+		}
+	}
+}
