@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SocialPlatforms;
-using UnityEngine.SocialPlatforms.GameCenter;
 using AppAdvisory.social;
 using System;
 using System.Collections.Generic;
@@ -120,11 +119,6 @@ public class GameController : MonoBehaviour
     public static int[] levelXpTotals;
 
     private static string lastProcessedUrl = string.Empty;
-
-    public GameController()
-    {
-        hideCloud();
-    }
 
     public void OnBackupUnlockablesPressed()
     {
@@ -471,6 +465,7 @@ public class GameController : MonoBehaviour
     // Use this for initialization
     void Awake()
     {
+        hideCloud();
         arStencilMaterial = _arStencilMaterial;
 
         aimAssist = PlayerPrefs.GetInt("aimAssist", 1) == 1;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Photon;
 using System.Collections;
-using RALSATO;
 
 public class HealthBar : PunBehaviour {
 

@@ -1,7 +1,6 @@
 using ExitGames.Client.Photon;
 using UnityEngine;
 using UnityEngine.UI;
-using RALSATO;
 
 public class HealthPickup : WorldPickup
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RALSATO;
 using UnityEngine.SocialPlatforms;
 
 public class HealthSlot : MonoBehaviour {

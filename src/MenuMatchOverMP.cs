@@ -199,7 +199,7 @@ public class MenuMatchOverMP : Menu
 
                 // Pistols score 10 less than their rarity value, so a common pistol adds 0 and a
                 // rare pistol adds 20.
-                if(desc.type == Gun.GunType.Pistol)
+                if(desc.type == Gun.Type.PISTOL)
                 {
                     gearScore -= 10;
                 }
@@ -209,7 +209,7 @@ public class MenuMatchOverMP : Menu
 
         rankValueText.text = string.Format("{0}/{1}", rank.ToString(), outOf.ToString());
 
-        if (NetworkManagerTorrinex.IsInOfflineMode())
+        if (NetworkManagerWiz.IsInOfflineMode())
         {
             switch (GameController.difficulty)
             {
@@ -284,7 +284,7 @@ public class MenuMatchOverMP : Menu
         // The kill share of the points depends on bot difficulty offline: 50 / 100 / 150 / 200 for
         // easy / medium / hard / pro. Online and medium both use 100.
         float pointsPerBot = 100f;
-        if (NetworkManagerTorrinex.IsInOfflineMode())
+        if (NetworkManagerWiz.IsInOfflineMode())
         {
             switch (GameController.difficulty)
             {
@@ -354,7 +354,7 @@ public class MenuMatchOverMP : Menu
             coinsCalcText.text = string.Format("{0}/{1} =", Localizer.String("gr_179", true), (pointsPerKill - GameController.coinMultLevel).ToString());
 
 
-            if (NetworkManagerTorrinex.IsInOfflineMode())
+            if (NetworkManagerWiz.IsInOfflineMode())
             {
                 // An offline win needs at least one opponent. A solo match is counted as played
                 // but is never a win.
@@ -417,7 +417,7 @@ public class MenuMatchOverMP : Menu
         // They are not gated by nonEnding.
         if ((rank == 1) && (outOf > 1))
         {
-            if (NetworkManagerTorrinex.IsInOfflineMode())
+            if (NetworkManagerWiz.IsInOfflineMode())
             {
                 switch (GameController.difficulty)
                 {
@@ -592,7 +592,7 @@ public class MenuMatchOverMP : Menu
         {
             noAdsButton.SetActive(AdController.Instance().ShowInterstitialAd());
 
-            if(TorrinexTimer.Instance().SpecialOfferAvailable())
+            if(WizTimer.Instance().SpecialOfferAvailable())
             {
                 noAdsSpecialOffer.gameObject.SetActive(true);
             }
@@ -664,11 +664,11 @@ public class MenuMatchOverMP : Menu
         // An empty name joins a random room in fill mode; otherwise the named room is joined.
         if (!string.IsNullOrEmpty(name))
         {
-            NetworkManagerTorrinex.Instance().JoinGame(name, false, friendGame);
+            NetworkManagerWiz.Instance().JoinGame(name, false, friendGame);
         }
         else
         {
-            NetworkManagerTorrinex.Instance().JoinRandomGame(false, MatchmakingMode.FillRoom);
+            NetworkManagerWiz.Instance().JoinRandomGame(false, MatchmakingMode.FillRoom);
         }
     }
 

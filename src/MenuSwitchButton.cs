@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using MMatcherDDYP89;
-using PS;
 
 public class MenuSwitchButton : MonoBehaviour {
     [SerializeField]

@@ -8,7 +8,7 @@ public class QuitGamePrompt : MonoBehaviour
 	/// </summary>
 	private void OnEnable()
 	{
-		if (MatchManager.Instance().gameType == ModeData.GameMode.Online)
+		if (!NetworkManagerWiz.IsInOfflineMode())
 		{
 			base.GetComponent<Text>().text = Localizer.String("gr_173");
 		}

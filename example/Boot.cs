@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// What the engine does at launch: the project's assets and scenes are known, then the first scene loads.
+/// </summary>
+public static class Boot
+{
+    public static void Start()
+    {
+        Prefabs.Build();
+        EngineHost.RegisterScene("Menu", MenuScene.Build);
+        EngineHost.RegisterScene("Arena", ArenaScene.Build);
+        EngineHost.RegisterScene("Empty", () => { });
+        Application.LoadLevel("Menu");
+        Program.Frames(1f);
+    }
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Offline bot difficulty (GameController.difficulty).
+/// </summary>
+public enum Difficulty
+{
+    EASY,
+    MEDIUM,
+    HARD,
+    PRO
+}
