@@ -150,6 +150,9 @@ public class Purchaser : MonoBehaviour, IStoreListener
 			} else {
 				specialOffer2Coins.text = "300";
 			}
+		} else if (offer == 3) {
+			offer3.SetActive (true);
+			character3.SetActive (true);
 		} else {
 			return;
 		}
