@@ -106,6 +106,7 @@ public static class Prefabs
         GameObject box = SceneKit.Prefab("Physics Box");
         box.AddComponent<PhotonView>();
         box.AddComponent<Rigidbody2D>();
+        box.AddComponent<OnAwakePhysicsSettings>();
         box.AddComponent<BoxCollider>();
         Model(box.transform, "Model", plainMaterial);
         EngineHost.RegisterResource("Physics Box", box);

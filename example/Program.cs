@@ -158,7 +158,7 @@ public static class Program
         object[] values = new object[parameters.Length];
         for (int i = 0; i < parameters.Length; i++)
         {
-            values[i] = i == 0 && arg != null ? Convert(arg, parameters[i].ParameterType) : parameters[i].DefaultValue;
+            values[i] = i == 0 && arg != null ? Convert(arg, parameters[i].ParameterType) : (parameters[i].HasDefaultValue ? parameters[i].DefaultValue : null);
         }
         object result = method.Invoke(target, values);
         EngineHost.RunFrame(FrameTime);
@@ -167,6 +167,10 @@ public static class Program
 
     private static object Convert(string arg, Type type)
     {
+        if (typeof(Component).IsAssignableFrom(type))
+        {
+            return SceneKit.Find(arg).GetComponent(type);
+        }
         if (type.IsEnum)
         {
             return Enum.Parse(type, arg);

@@ -644,9 +644,7 @@ public class MatchManager : Photon.PunBehaviour {
 			teamSpawns[i] = new Vector2(Random.value, Random.value);
 		}
 
-		if (gameType != GameType.SOLO) {
-			StartCoroutine(TeamAssignmentLoop());
-		}
+		StartCoroutine(TeamAssignmentLoop());
 
 		if (joinLeavePanel != null && joinLeaveEntry) {
 			for (int j=0; j<PhotonNetwork.playerList.Length;j++){

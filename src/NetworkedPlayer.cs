@@ -396,6 +396,8 @@ public class NetworkedPlayer : Photon.PunBehaviour {
 		}
 
 		List<NetworkedPlayer> team = MatchManager.Instance().NetworkedPlayers().FindAll(np => np != null && np.IsTeammate(this));
+		// The dead no longer count among the remaining teams.
+		MatchManager.Instance().RemoveNetworkedPlayer(this);
 		if (observerPlayer == this) {
 			NetworkedPlayer living = team.Find(np => np.IsAlive());
 			if (living != null) {

@@ -1,0 +1,279 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class HudTests
+{
+    private static T Field<T>(Component c, string field)
+    {
+        return (T)SceneKit.Get(c, field);
+    }
+
+    private static HealthBar Bar(NetworkedPlayer np)
+    {
+        return np.GetComponentInChildren<HealthBar>();
+    }
+
+    [Fact]
+    public void J25_NameTagsHealthFillBlinkTeammateIconAndProximityFade()
+    {
+        MatchRun.Play(GameType.DUO);
+        NetworkedPlayer me = MatchRun.Me;
+        AIPlayer mate = MatchRun.Bots().Single(b => b.IsTeammate(me));
+        AIPlayer foe = MatchRun.Bots().First(b => !b.IsTeammate(me));
+        Assert.Equal(PhotonNetwork.player.NickName, Field<Text>(Bar(me), "playerName").text);
+        Assert.Equal(foe.fakeName, Field<Text>(Bar(foe), "playerName").text);
+        Assert.True(Field<Image>(Bar(mate), "teammateIcon").gameObject.activeSelf);
+        Assert.Equal("1", Field<Text>(Bar(mate), "teammateNumber").text);
+        Assert.False(Field<Image>(Bar(foe), "teammateIcon").gameObject.activeSelf);
+
+        me.health = me.healthTarget = 0.2f;
+        TestHost.Wait(0.1f);
+        Assert.Equal(0.2f, Field<Image>(Bar(me), "healthBar").fillAmount, 3);
+        Assert.True(Field<Animator>(Bar(me), "animator").GetBool("blink"));
+        me.health = me.healthTarget = 0.5f;
+        TestHost.Wait(0.1f);
+        Assert.False(Field<Animator>(Bar(me), "animator").GetBool("blink"));
+
+        me.transform.position = Vector3.zero;
+        foe.transform.position = new Vector3(20f, 0f, 0f);
+        TestHost.Wait(1f);
+        Assert.True(Field<CanvasGroup>(Bar(foe), "healthCanvasGroup").alpha < 0.01f);
+        foe.transform.position = me.transform.position;
+        TestHost.Wait(2f);
+        Assert.Equal(0.878f, Field<CanvasGroup>(Bar(foe), "healthCanvasGroup").alpha, 2);
+        foe.Die(null, NetworkedPlayer.DeathReport.GUN);
+        TestHost.Wait(0.1f);
+        Assert.Equal(0f, Field<CanvasGroup>(Bar(foe), "canvasGroup").alpha);
+    }
+
+    [Fact]
+    public void InArModeTagsOutsideThePlayAreaAreCulled()
+    {
+        MatchRun.Play();
+        AIPlayer[] bots = MatchRun.Bots().Take(2).ToArray();
+        bots[0].transform.position = new Vector3(3f, 0f, 3f);
+        bots[1].transform.position = new Vector3(30f, 0f, 3f);
+        GameController.arMode = true;
+        try
+        {
+            TestHost.Wait(0.5f);
+        }
+        finally
+        {
+            GameController.arMode = false;
+        }
+        Assert.Equal(1f, Field<CanvasGroup>(Bar(bots[0]), "canvasGroup").alpha);
+        Assert.Equal(0f, Field<CanvasGroup>(Bar(bots[1]), "canvasGroup").alpha);
+    }
+
+    [Fact]
+    public void MessageQueueShowsOneMessageAtATimeFromIdle()
+    {
+        MatchRun.Play(GameType.SOLO, 1f);
+        MessageQueue feed = TestHost.Find<MessageQueue>("KillFeed");
+        Animator animator = feed.GetComponent<Animator>();
+        feed.Enqueue("", 1f);
+        feed.Enqueue("late", 0f);
+        feed.Enqueue("first", 1f);
+        feed.Enqueue("second", 1f);
+        TestHost.Wait(0.01f);
+        Assert.Equal("first", MatchRun.Text("KillFeedText"));
+        Assert.True(animator.GetBool("On"));
+        animator.SetStateName("MessageShow");
+        TestHost.Wait(1.1f);
+        Assert.True(animator.GetBool("Off"));
+        Assert.Equal("first", MatchRun.Text("KillFeedText"));
+        animator.SetStateName("MessageIdle");
+        TestHost.Wait(0.1f);
+        Assert.Equal("second", MatchRun.Text("KillFeedText"));
+    }
+
+    [Fact]
+    public void RoofHidesForTheObservedPlayerOnly_ObstaclesGroupWithTouchingWalls()
+    {
+        MatchRun.Play();
+        RoofTrigger roof = TestHost.Find<RoofTrigger>("RoofTrigger");
+        GameObject panel = SceneKit.Find("RoofPanel0");
+        Assert.False(panel.GetComponent<Collider>().enabled);
+        roof.OnTriggerEnter(MatchRun.Bots()[0].GetComponent<Collider>());
+        Assert.True(panel.activeSelf);
+        roof.OnTriggerEnter(MatchRun.Me.GetComponent<Collider>());
+        Assert.False(panel.activeSelf);
+        roof.OnTriggerExit(MatchRun.Me.GetComponent<Collider>());
+        Assert.True(panel.activeSelf);
+
+        GroupableObstacle wall0 = TestHost.Find<GroupableObstacle>("Wall0");
+        Transform wall1 = SceneKit.Find("Wall1").transform;
+        wall0.Group();
+        Assert.Single(wall0.groupedColliders);
+        wall1.localPosition = new Vector3(-4.5f, 2f, 0f);
+        wall0.Group();
+        Assert.Equal(2, wall0.groupedColliders.Length);
+        wall1.localRotation = Quaternion.Euler(0f, 90f, 0f);
+        wall0.Group();
+        Assert.Single(wall0.groupedColliders);
+        wall0.isCornerPiece = true;
+        wall0.Group();
+        Assert.Equal(2, wall0.groupedColliders.Length);
+    }
+
+    [Fact]
+    public void ArenaHudQuitPromptScoresButtonAndSafeAreaRing()
+    {
+        MatchRun.Play(GameType.SOLO, 1f);
+        Program.Run(new string[] { "key", "escape" });
+        Assert.Equal("gr_314", MatchRun.Text("QuitGamePrompt"));
+        TestHost.Press("ScoresButton", "ScoresButton.OnPressed");
+        Assert.True(SceneKit.Find("ScoresList").activeSelf);
+        Assert.False(SceneKit.Find("InputManager").activeSelf);
+        TestHost.Press("ScoresButton", "ScoresButton.OnPressed");
+        Assert.False(SceneKit.Find("ScoresList").activeSelf);
+        Assert.True(SceneKit.Find("InputManager").activeSelf);
+
+        SafeAreaLine ring = TestHost.Find<SafeAreaLine>("SafeAreaLine");
+        LineRenderer line = ring.GetComponentInChildren<LineRenderer>();
+        ring.SetRadius(4f);
+        Assert.Equal(Vector3.one * 4f, ring.transform.localScale);
+        Assert.Equal(0.2f, line.startWidth, 4);
+        Assert.Equal(new Vector2(0.5f, 1f), line.sharedMaterial.GetTextureScale("_MainTex"));
+        ring.SetRadius(0f);
+        Assert.Equal(Vector3.zero, ring.transform.localScale);
+    }
+
+    [Fact]
+    public void MenuPiecesActWhenEnabledOrPressed()
+    {
+        TestHost.Start(() => PlayerPrefs.SetInt("noAds", 1));
+        ServerSideSettings.CurrentSettings().allowTeamBasedModes = false;
+        GameController.SelectedGameType = GameType.DUO;
+        try
+        {
+            GameObject solos = SceneKit.Find("SolosButton");
+            solos.SetActive(false);
+            solos.SetActive(true);
+            Assert.Equal(GameType.SOLO, GameController.SelectedGameType);
+        }
+        finally
+        {
+            ServerSideSettings.CurrentSettings().allowTeamBasedModes = true;
+            GameController.SelectedGameType = GameType.SOLO;
+        }
+        GameObject noAds = SceneKit.Obj("NoAdsButton", null, false);
+        noAds.AddComponent<HideAdUI>();
+        noAds.SetActive(true);
+        Assert.False(noAds.activeSelf);
+
+        GameObject scenery = SceneKit.Find("MenuArenaScenery");
+        TestHost.Press("MenusManager", "MenusManager.CloseAllMenus");
+        Assert.False(scenery.activeSelf);
+        TestHost.Press("MenusManager", "MenusManager.OpenMenu", "START");
+        Assert.True(scenery.activeSelf);
+        TestHost.Press("SignInBG", "SignInBG.Dismiss");
+        Assert.False(SceneKit.Find("SignInBG").activeSelf);
+
+        NetworkManagerWiz.Instance().AddFriend("pal1:Pal", f => { f.isOnline = true; f.version = NetworkManagerWiz.GameVersion; });
+        SceneKit.Find("GameLobbyMenu").SetActive(true);
+        Assert.True(SceneKit.Find("GameInviteEntry(Clone)").transform.Find("InviteButton").gameObject.activeSelf);
+        TestHost.Press("GameInviteEntry(Clone)", "GameInviteEntry.Invite");
+        Assert.Equal("Pal", MatchRun.Text("InviteSentNameText"));
+        Assert.Contains("pal1", (System.Collections.Generic.List<string>)SceneKit.Get(LobbyManager.Instance(), "invitedFriendIds"));
+    }
+
+    [Fact]
+    public void WorldPiecesActWhenEnabledUpdatedOrTriggered()
+    {
+        MatchRun.Play(GameType.SOLO, 1f);
+        GameObject go = SceneKit.Obj("Pieces", null, false);
+        SpawnMarker marker = go.AddComponent<SpawnMarker>();
+        Image main = SceneKit.Child<Image>(go.transform, "Main");
+        Image dark = SceneKit.Child<Image>(go.transform, "Dark");
+        dark.color = new Color(0f, 0f, 0f, 0.5f);
+        SceneKit.Set(marker, "mainImage", main);
+        SceneKit.Set(marker, "darkImage", dark);
+        SceneKit.Set(marker, "nameText", SceneKit.Label(go.transform, "Name"));
+        SinColor sin = SceneKit.Child<Image>(go.transform, "Pulse").gameObject.AddComponent<SinColor>();
+        SceneKit.Set(sin, "speed", 3f);
+        sin.ChangeColors(new Color(0f, 0f, 0f, 1f), Color.white);
+        SceneKit.Set(go.AddComponent<HideAfter>(), "after", 0.5f);
+        go.SetActive(true);
+        marker.Colorize(Color.red, "Bob");
+        Assert.Equal(new Color(0.6f, 0f, 0f, 0.5f), dark.color);
+        Assert.Equal("Bob", MatchRun.Text("Name"));
+        TestHost.Wait(0.1f);
+        Assert.Equal((Mathf.Sin(3f * Time.time) + 1f) * 0.5f, sin.GetComponent<Image>().color.r, 3);
+        TestHost.Wait(0.5f);
+        Assert.False(go.activeSelf);
+
+        GameObject flash = SceneKit.Obj("Flash");
+        flash.AddComponent<HighlightFlash>();
+        TestHost.Wait(0.1f);
+        Assert.False(flash.activeSelf);
+        flash.SetActive(true);
+        TestHost.Wait(0.6f);
+        Assert.False(flash.activeSelf);
+
+        GameObject spawn = SceneKit.Obj("SpawnEffect", null, false);
+        SpawnEffect effect = spawn.AddComponent<SpawnEffect>();
+        SceneKit.Set(effect, "ttl", 1f);
+        SceneKit.Set(effect, "velocity", Vector3.up);
+        spawn.SetActive(true);
+        TestHost.Wait(0.5f);
+        Assert.Equal(0.5f, spawn.transform.position.y, 1);
+        TestHost.Wait(0.6f);
+        Assert.True(spawn == null);
+
+        GameObject water = SceneKit.Obj("Water");
+        water.layer = LayerMask.NameToLayer("Water");
+        Collider wet = water.AddComponent<BoxCollider>();
+        GameObject ragdoll = PrefabFactory.Instance().CreateRagdoll();
+        SceneKit.Find("Torso").SendMessage("OnTriggerEnter", wet);
+        ragdoll.SendMessage("OnTriggerEnter", wet);
+        Assert.Single(EngineHost.AllObjects(), o => o.name == "Water Splash(Clone)");
+
+        GameObject holo = SceneKit.Obj("Hologram", null, false);
+        HologramEnemy enemy = holo.AddComponent<HologramEnemy>();
+        SceneKit.Set(enemy, "spawnEffect", SceneKit.Obj("SpawnFx"));
+        SceneKit.Set(enemy, "dieEffect", SceneKit.Obj("DieFx"));
+        SceneKit.Set(enemy, "spawnSound", AudioClip.Create("Spawn", 44100, 1, 44100, false));
+        SceneKit.Set(enemy, "dieSound", AudioClip.Create("Die", 44100, 1, 44100, false));
+        holo.SetActive(true);
+        TestHost.Wait(0.02f);
+        enemy.Hit();
+        Assert.False(holo.activeSelf);
+        Assert.Equal(2, EngineHost.AllObjects().Count(o => o.name == "One shot audio"));
+        Assert.NotNull(SceneKit.Find("SpawnFx(Clone)"));
+        Assert.NotNull(SceneKit.Find("DieFx(Clone)"));
+    }
+
+    [Fact]
+    public void NetworkedPiecesImpactsAndSkin()
+    {
+        MatchRun.Play();
+        PhotonPlayer remote = PhotonNetwork.AddSimulatedPlayer("Remote");
+        Assert.True(PhotonNetwork.InstantiateAs(remote, "Physics Box", Vector3.zero, Quaternion.identity, null).GetComponent<Rigidbody2D>().isKinematic);
+        Assert.False(PhotonNetwork.Instantiate("Physics Box", Vector3.zero, Quaternion.identity, 0, null).GetComponent<Rigidbody2D>().isKinematic);
+
+        SceneKit.Obj("Demo").AddComponent<Demo2DJumpAndRun>().SendMessage("OnJoinedRoom");
+        Assert.Equal(6, EngineHost.AllObjects().Count(o => o.name == "Physics Box(Clone)" && o.transform.position.y > 3f));
+
+        GameObject impact = SceneKit.Obj("Impact", null, false);
+        ImpactEffect effect = impact.AddComponent<ImpactEffect>();
+        GameObject visual = SceneKit.Obj("Visual", impact.transform);
+        ParticleSystem particles = visual.AddComponent<ParticleSystem>();
+        particles.Play();
+        SceneKit.Set(effect, "basicEffect", visual);
+        impact.SetActive(true);
+        effect.Impact(false);
+        Assert.False(visual.activeSelf);
+        TestHost.Wait(1.1f);
+        Assert.False(particles.isPlaying);
+        Assert.True(impact == null);
+
+        SkinPart skin = MatchRun.Me.GetComponentInChildren<SkinPart>(true);
+        Material shared = skin.Colorize(Color.green);
+        Assert.Equal(Color.green, shared.color);
+        Assert.All(skin.GetComponentsInChildren<MeshRenderer>(true), r => Assert.Same(shared, r.sharedMaterial));
+    }
+}

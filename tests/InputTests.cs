@@ -1,0 +1,53 @@
+using UnityEngine;
+using Xunit;
+
+public class InputTests
+{
+    private static void Touch(string phase, int finger, float x, float y)
+    {
+        Program.Run(new string[] { "touch", phase, finger.ToString(), x.ToString(System.Globalization.CultureInfo.InvariantCulture), y.ToString(System.Globalization.CultureInfo.InvariantCulture) });
+    }
+
+    [Fact]
+    public void J23_ThumbDragsGiveGroundMovesClampedVectorsAndOneFire()
+    {
+        MatchRun.Play(GameType.SOLO, 1f);
+        Touch("start", 0, 480, 540);
+        Touch("move", 0, 672, 540);
+        Touch("start", 1, 1440, 540);
+        Touch("move", 1, 1440, 600);
+        Assert.True(SceneKit.Find("LeftThumb").activeSelf && SceneKit.Find("RightOrigin").activeSelf);
+
+        Vector2 move = InputManager.MoveInput();
+        Vector2 attack = InputManager.AttackInput();
+        Assert.True(move.x > 1f && Mathf.Abs(move.y) < 0.001f);
+        Assert.True(attack.y > 1f && Mathf.Abs(attack.x) < attack.y);
+        Assert.Equal(0.088f, InputManager2.MoveInput().magnitude, 4);
+        Assert.Equal(new Vector2(0f, 1f), InputManager2.AttackInput());
+
+        InputManager.Freeze();
+        Assert.Equal(Vector2.zero, InputManager.MoveInput());
+        InputManager.Unfreeze();
+
+        Touch("end", 1, 1440, 600);
+        Assert.Equal(Vector2.zero, InputManager.AttackInput());
+        Assert.False(SceneKit.Find("RightOrigin").activeSelf);
+        Assert.Equal(60f / 1080f, InputManager2.Fire().y, 4);
+        Assert.Equal(Vector2.zero, InputManager2.Fire());
+    }
+
+    [Theory]
+    [InlineData(96f, 0.05f)]
+    [InlineData(384f, 0.088f)]
+    [InlineData(0f, 0f)]
+    public void RightThumbDragIsClampedAndFiresOnlyWhenMoved(float drag, float length)
+    {
+        MatchRun.Play(GameType.SOLO, 1f);
+        Touch("start", 3, 1000, 300);
+        Touch("move", 3, 1000 + drag, 300);
+        Touch("end", 7, 1000 + drag, 300);
+        Assert.Equal(drag > 0f, InputManager2.AttackInput() != Vector2.zero);
+        Touch("end", 3, 1000 + drag, 300);
+        Assert.Equal(length, InputManager2.Fire().magnitude, 4);
+    }
+}
