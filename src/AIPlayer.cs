@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// A bot. The master creates and owns it; its name travels with the instantiation data. Once it
-/// has its team (at once in SOLO, where it has no teammate) the master places it near a human
+/// has its team (at once in SOLO, where there are no teams) the master places it near a human
 /// teammate, or near its team's spawn basis.
 /// </summary>
 public class AIPlayer : NetworkedPlayer {
@@ -41,7 +41,7 @@ public class AIPlayer : NetworkedPlayer {
 		base.Start();
 
 		if (PhotonNetwork.isMasterClient) {
-			// Team modes list a bot when it gets its team; in SOLO it lists itself at once.
+			// Team modes list a bot when it gets its team; SOLO has no teams, so it lists itself.
 			if (MatchManager.Instance().gameType == GameType.SOLO) {
 				MatchManager.Instance().photonView.RPC("UpdateMatchScoreboard", PhotonTargets.All, 0, PhotonNetwork.masterClient, AiPhotonViewId(), 0, 0, 0);
 			}

@@ -644,7 +644,9 @@ public class MatchManager : Photon.PunBehaviour {
 			teamSpawns[i] = new Vector2(Random.value, Random.value);
 		}
 
-		StartCoroutine(TeamAssignmentLoop());
+		if (gameType != GameType.SOLO) {
+			StartCoroutine(TeamAssignmentLoop());
+		}
 
 		if (joinLeavePanel != null && joinLeaveEntry) {
 			for (int j=0; j<PhotonNetwork.playerList.Length;j++){

@@ -405,6 +405,10 @@ public class NetworkedPlayer : Photon.PunBehaviour {
 			}
 		}
 		if (this == myPlayer) {
+			// Solo has no teams to count: the rank is the number of players still on the scoreboard.
+			if (MatchManager.Instance().gameType == GameType.SOLO) {
+				MenuMatchOverMP.Instance().Populate(MatchManager.Instance().RemainingPlayers(), MatchManager.Instance().TotalPlayers());
+			}
 			MatchManager.Instance().WaitForTeamToDie(team);
 		}
 	}

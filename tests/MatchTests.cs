@@ -49,6 +49,8 @@ public static class MatchRun
     {
         remote = PhotonNetwork.AddSimulatedPlayer(nickName);
         NetworkedPlayer np = PhotonNetwork.InstantiateAs(remote, "Prefabs/Player", Vector3.zero, Quaternion.identity, null).GetComponent<NetworkedPlayer>();
+        // Its client lists itself, as every client's MatchManager does when it starts.
+        Rpc("UpdateMatchScoreboard", 0, remote, -1, 0, 0, 0);
         TestHost.Wait(0.1f);
         return np;
     }
@@ -193,6 +195,7 @@ public class MatchTests
         PhotonPlayer remote = PhotonNetwork.AddSimulatedPlayer("Remote");
         Assert.Equal(rows, PhotonNetwork.SentRpcs(remote).Count(r => r.methodName == "UpdateMatchScoreboard" && PhotonNetwork.player.Equals(r.args[1])));
         PhotonNetwork.InstantiateAs(remote, "Prefabs/Player", Vector3.zero, Quaternion.identity, null);
+        MatchRun.Rpc("UpdateMatchScoreboard", 0, remote, -1, 0, 0, 0);
         TestHost.Wait(14f);
         Assert.Equal(16, match.ScoresList().Count);
 

@@ -48,7 +48,7 @@ public class ResultsTests
         NetworkedPlayer.myPlayer.Die(null, NetworkedPlayer.DeathReport.GUN);
         TestHost.Wait(1.5f);
 
-        Assert.Equal(string.Format("{0}/{1}", match.RemainingTeams() + 1, match.Totalteams()), Text("RankValueText"));
+        Assert.Equal(string.Format("{0}/{0}", match.TotalPlayers()), Text("RankValueText"));
         Assert.Equal("0", Text("KillCountValueText"));
         Assert.Equal("0%", Text("GearValueText"));
         int points = PlayerPrefs.GetInt("highScore");
