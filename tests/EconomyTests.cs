@@ -15,11 +15,6 @@ public class EconomyTests
         return SceneKit.Find(name).activeInHierarchy;
     }
 
-    private static string Text(string name)
-    {
-        return TestHost.Find<UnityEngine.UI.Text>(name).text;
-    }
-
     /// <summary>
     /// A first launch on the given int prefs and clothing unlocks. Purchaser keeps its store in a
     /// static field that outlives the engine reset between tests; a launch starts without one.
@@ -78,7 +73,7 @@ public class EconomyTests
         TestHost.Press("CharacterButton", "MenuSwitchButton.OnClick");
         TestHost.Press("PrizePanel", "PrizePanel.OpenPrizeCrate");
         Assert.Equal(50, GameController.numCoins);
-        Assert.Equal("50", Text("CoinsText"));
+        Assert.Equal("50", TestHost.Text("CoinsText"));
         Assert.True(Active("RayBlocker"));
         Animation spin = TestHost.Find<Animation>("PrizePanel");
         Assert.True(spin.IsPlaying("spinCommon") || spin.IsPlaying("spinRare") || spin.IsPlaying("spinEpic"));
@@ -193,7 +188,7 @@ public class EconomyTests
         Assert.False(Active("TimeButton"));
 
         TestHost.Press("RewardBox", "RewardBox.WatchVidForReward");
-        int prize = int.Parse(Text("CoinPrizeText").Substring(1));
+        int prize = int.Parse(TestHost.Text("CoinPrizeText").Substring(1));
         Assert.InRange(prize, 20, 32);
         TestHost.Wait(3f);
         Assert.Equal(40 + prize, GameController.numCoins);
@@ -202,8 +197,8 @@ public class EconomyTests
         Assert.True(Active("TimeButton"));
 
         TestHost.Press("RewardBox", "RewardBox.CheckTime");
-        Assert.Equal(WizTimer.Instance().GetTimerString(), Text("TimerText"));
-        Assert.Contains(Text("TimerText"), new string[] { "07:00", "06:59" });
+        Assert.Equal(WizTimer.Instance().GetTimerString(), TestHost.Text("TimerText"));
+        Assert.Contains(TestHost.Text("TimerText"), new string[] { "07:00", "06:59" });
     }
 
     /// <summary>
@@ -328,7 +323,7 @@ public class EconomyTests
         Assert.Equal(noAdsAfter, PlayerPrefs.GetInt("noAds"));
         Assert.True(Active("ConfirmationPanel"));
         Assert.False(Active("StoreCanvas"));
-        Assert.Equal((40 + coins).ToString(), Text("CoinsText"));
+        Assert.Equal((40 + coins).ToString(), TestHost.Text("CoinsText"));
     }
 
     [Fact]

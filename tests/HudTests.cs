@@ -79,15 +79,15 @@ public class HudTests
         feed.Enqueue("first", 1f);
         feed.Enqueue("second", 1f);
         TestHost.Wait(0.01f);
-        Assert.Equal("first", MatchRun.Text("KillFeedText"));
+        Assert.Equal("first", TestHost.Text("KillFeedText"));
         Assert.True(animator.GetBool("On"));
         animator.SetStateName("MessageShow");
         TestHost.Wait(1.1f);
         Assert.True(animator.GetBool("Off"));
-        Assert.Equal("first", MatchRun.Text("KillFeedText"));
+        Assert.Equal("first", TestHost.Text("KillFeedText"));
         animator.SetStateName("MessageIdle");
         TestHost.Wait(0.1f);
-        Assert.Equal("second", MatchRun.Text("KillFeedText"));
+        Assert.Equal("second", TestHost.Text("KillFeedText"));
     }
 
     [Fact]
@@ -124,7 +124,7 @@ public class HudTests
     {
         MatchRun.Play(GameType.SOLO, 1f);
         Program.Run(new string[] { "key", "escape" });
-        Assert.Equal("gr_314", MatchRun.Text("QuitGamePrompt"));
+        Assert.Equal("gr_314", TestHost.Text("QuitGamePrompt"));
         TestHost.Press("ScoresButton", "ScoresButton.OnPressed");
         Assert.True(SceneKit.Find("ScoresList").activeSelf);
         Assert.False(SceneKit.Find("InputManager").activeSelf);
@@ -177,7 +177,7 @@ public class HudTests
         SceneKit.Find("GameLobbyMenu").SetActive(true);
         Assert.True(SceneKit.Find("GameInviteEntry(Clone)").transform.Find("InviteButton").gameObject.activeSelf);
         TestHost.Press("GameInviteEntry(Clone)", "GameInviteEntry.Invite");
-        Assert.Equal("Pal", MatchRun.Text("InviteSentNameText"));
+        Assert.Equal("Pal", TestHost.Text("InviteSentNameText"));
         Assert.Contains("pal1", (System.Collections.Generic.List<string>)SceneKit.Get(LobbyManager.Instance(), "invitedFriendIds"));
     }
 
@@ -200,7 +200,7 @@ public class HudTests
         go.SetActive(true);
         marker.Colorize(Color.red, "Bob");
         Assert.Equal(new Color(0.6f, 0f, 0f, 0.5f), dark.color);
-        Assert.Equal("Bob", MatchRun.Text("Name"));
+        Assert.Equal("Bob", TestHost.Text("Name"));
         TestHost.Wait(0.1f);
         Assert.Equal((Mathf.Sin(3f * Time.time) + 1f) * 0.5f, sin.GetComponent<Image>().color.r, 3);
         TestHost.Wait(0.5f);

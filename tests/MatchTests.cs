@@ -37,11 +37,6 @@ public static class MatchRun
         return MatchManager.Instance().NetworkedPlayers().OfType<AIPlayer>().ToList();
     }
 
-    public static string Text(string name)
-    {
-        return TestHost.Find<Text>(name).text;
-    }
-
     /// <summary>
     /// A remote human as the server announces it, with the player object its client creates.
     /// </summary>
@@ -73,9 +68,9 @@ public class MatchTests
 
         MatchManager match = MatchManager.Instance();
         Assert.True(match.MatchStarted());
-        Assert.Equal("1", MatchRun.Text("NumPlayersText"));
-        Assert.Equal("15", MatchRun.Text("NumBotsText"));
-        Assert.Equal("16", MatchRun.Text("PlayersLeftText"));
+        Assert.Equal("1", TestHost.Text("NumPlayersText"));
+        Assert.Equal("15", TestHost.Text("NumBotsText"));
+        Assert.Equal("16", TestHost.Text("PlayersLeftText"));
         Assert.Equal(15, match.NumAiPlayers());
         Assert.All(match.NetworkedPlayers(), np => Assert.True(np.hasSpawned));
         WorldPickup[] loot = Object.FindObjectsOfType<WorldPickup>();
@@ -92,8 +87,8 @@ public class MatchTests
         PhotonPlayer remote;
         MatchRun.Remote("Remote", out remote);
         Assert.Contains("Remote", Program.Show("JoinLeavePanel"));
-        Assert.Equal("2", MatchRun.Text("NumPlayersText"));
-        Assert.Equal("14", MatchRun.Text("NumBotsText"));
+        Assert.Equal("2", TestHost.Text("NumPlayersText"));
+        Assert.Equal("14", TestHost.Text("NumBotsText"));
         TestHost.Wait(20);
 
         MatchManager match = MatchManager.Instance();
@@ -103,7 +98,7 @@ public class MatchTests
 
         PhotonNetwork.RemoveSimulatedPlayer(remote);
         Assert.DoesNotContain(match.ScoresList(), e => e.name == "Remote");
-        Assert.Equal("1", MatchRun.Text("NumPlayersText"));
+        Assert.Equal("1", TestHost.Text("NumPlayersText"));
     }
 
     [Fact]
@@ -202,18 +197,18 @@ public class MatchTests
         List<AIPlayer> bots = MatchRun.Bots();
         bots[1].Die(bots[0], NetworkedPlayer.DeathReport.GUN);
         TestHost.Wait(0.1f);
-        Assert.Equal(bots[0].fakeName + " > " + bots[1].fakeName, MatchRun.Text("KillFeedText"));
+        Assert.Equal(bots[0].fakeName + " > " + bots[1].fakeName, TestHost.Text("KillFeedText"));
         bots[2].Die(bots[2], NetworkedPlayer.DeathReport.GUN);
         bots[3].Die(bots[0], NetworkedPlayer.DeathReport.BOUNDS);
         TestHost.Wait(0.1f);
-        Assert.Equal("> " + bots[3].fakeName, MatchRun.Text("KillFeedText"));
+        Assert.Equal("> " + bots[3].fakeName, TestHost.Text("KillFeedText"));
         Assert.Equal(bots[0].photonView.viewID, match.ScoresList()[0].aiPhotonViewId);
         Assert.Equal(1, match.ScoresList()[0].kills);
         Assert.DoesNotContain(match.ScoresList(), e => bots.IndexOf(PhotonView.Find(e.aiPhotonViewId)?.GetComponent<AIPlayer>()) is 1 or 2 or 3);
 
         PhotonNetwork.RemoveSimulatedPlayer(remote);
         Assert.Equal(12, match.ScoresList().Count);
-        Assert.Equal("12", MatchRun.Text("PlayersLeftText"));
+        Assert.Equal("12", TestHost.Text("PlayersLeftText"));
     }
 
     [Fact]
@@ -254,7 +249,7 @@ public class MatchTests
         MatchRun.Me.Die(bots[0], NetworkedPlayer.DeathReport.GUN);
         TestHost.Wait(1.1f);
         Assert.False(SceneKit.Find("GameplayUI").activeSelf);
-        Assert.Equal("16/16", MatchRun.Text("RankValueText"));
+        Assert.Equal("16/16", TestHost.Text("RankValueText"));
         Assert.False(match.GameHasEnded());
 
         TestHost.Wait(3);
@@ -281,7 +276,7 @@ public class MatchTests
 
         mate.Die(null, NetworkedPlayer.DeathReport.GUN);
         TestHost.Wait(1.1f);
-        Assert.Equal("8/8", MatchRun.Text("RankValueText"));
+        Assert.Equal("8/8", TestHost.Text("RankValueText"));
     }
 
     [Theory]

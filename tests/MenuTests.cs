@@ -11,11 +11,6 @@ using Xunit;
 /// </summary>
 public class MenuTests
 {
-    private static string Text(string objectName)
-    {
-        return TestHost.Find<Text>(objectName).text;
-    }
-
     private static bool Active(string objectName)
     {
         return SceneKit.Find(objectName).activeInHierarchy;
@@ -33,8 +28,8 @@ public class MenuTests
         Assert.Matches("^(male|female)_head_0[0-3]$", head);
         Assert.Contains(Clothing.SelectedClothingId(Clothing.Type.SHIRT), new[] { "clothing_shirt_001", "clothing_shirt_01" });
         Assert.Contains(Clothing.SelectedClothingId(Clothing.Type.PANTS), new[] { "clothing_pants_00", "clothing_pants_01" });
-        Assert.Equal("GLOBAL RANK: --", Text("HighestRankText"));
-        Assert.Equal("GR_56: gr_57", Text("Rank"));
+        Assert.Equal("GLOBAL RANK: --", TestHost.Text("HighestRankText"));
+        Assert.Equal("GR_56: gr_57", TestHost.Text("Rank"));
         Assert.Contains("\"rank\":1000", PlayerPrefs.GetString("highScoreInfo"));
 
         PlayerPrefs.SetInt("numCoins", 75);
@@ -42,7 +37,7 @@ public class MenuTests
         TestHost.Press("MenuStart", "MenuStart.DoStartStuff");
         Assert.Equal(friendId, PlayerPrefs.GetString("friendId"));
         Assert.Equal(head, GameController.defaultHeadId);
-        Assert.Equal("75", Text("CoinsText"));
+        Assert.Equal("75", TestHost.Text("CoinsText"));
     }
 
     [Fact]
@@ -57,10 +52,10 @@ public class MenuTests
             PlayerPrefs.SetString("playerStats", "{\"onlineKills\":7}");
         });
         Assert.Equal(new[] { 5, 0, 4, 0 }, new[] { GameController.speedLevel, GameController.armorLevel, GameController.ammoLevel, GameController.coinMultLevel });
-        Assert.Equal("5/5", Text("SpeedLevelText"));
-        Assert.Equal("--", Text("SpeedPriceText"));
-        Assert.Equal("7", Text("OnlineKillsText"));
-        Assert.Equal("GR_56: gr_60", Text("Rank"));
+        Assert.Equal("5/5", TestHost.Text("SpeedLevelText"));
+        Assert.Equal("--", TestHost.Text("SpeedPriceText"));
+        Assert.Equal("7", TestHost.Text("OnlineKillsText"));
+        Assert.Equal("GR_56: gr_60", TestHost.Text("Rank"));
         Assert.True(Active("TrophyIcon3"));
         Assert.False(Active("TrophyIcon4"));
     }
@@ -168,7 +163,7 @@ public class MenuTests
         Program.Run(new[] { "pause" });
         Program.Run(new[] { "resume" });
         Assert.True(Clothing.IsIdUnlocked("clothing_shoes_35"));
-        Assert.Equal("Prize Unlocked!", Text("MessageText"));
+        Assert.Equal("Prize Unlocked!", TestHost.Text("MessageText"));
         ConfirmationWindow.Instance().Close();
         Program.Run(new[] { "pause" });
         Program.Run(new[] { "resume" });

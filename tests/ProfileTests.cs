@@ -10,11 +10,6 @@ using Xunit;
 /// </summary>
 public class ProfileTests
 {
-    private static string Text(string objectName)
-    {
-        return TestHost.Find<Text>(objectName).text;
-    }
-
     /// <summary>
     /// Runs the test with the settings given (name, value pairs), clearing them afterwards.
     /// </summary>
@@ -55,9 +50,9 @@ public class ProfileTests
                 PlayerPrefs.SetInt("clothing_hat_01", 1);
             });
             TestHost.Press("GameController", "GameController.OnBackupUnlockablesPressed");
-            Assert.Equal("gr_200", Text("CloudPrompt"));
+            Assert.Equal("gr_200", TestHost.Text("CloudPrompt"));
             Accept();
-            Assert.Equal("gr_211", Text("CloudMessage"));
+            Assert.Equal("gr_211", TestHost.Text("CloudMessage"));
 
             TestHost.Press("UpgradeBar", "UpgradeBar.Upgrade", "0");
             GameController.GetCoins(-200);
@@ -66,11 +61,11 @@ public class ProfileTests
 
             TestHost.Press("GameController", "GameController.OnRestoreUnlockablesPressed");
             Accept();
-            Assert.Equal("gr_213", Text("CloudMessage"));
+            Assert.Equal("gr_213", TestHost.Text("CloudMessage"));
             Assert.Equal(new[] { 300, 50, 2 }, new[] { GameController.numCoins, GameController.numGems, GameController.speedLevel });
             Assert.Equal(2, PlayerPrefs.GetInt("speedLevel"));
             Assert.True(Clothing.IsIdUnlocked("clothing_hat_01"));
-            Assert.Equal("50", Text("GemsText"));
+            Assert.Equal("50", TestHost.Text("GemsText"));
         }, "SOCIAL_USER_ID", "g123", "SOCIAL_USER_NAME", "Ann");
     }
 
@@ -79,10 +74,10 @@ public class ProfileTests
     {
         TestHost.Start();
         TestHost.Press("GameController", "GameController.OnBackupUnlockablesPressed");
-        Assert.Equal("gr_194 Google Play gr_198", Text("CloudPrompt"));
+        Assert.Equal("gr_194 Google Play gr_198", TestHost.Text("CloudPrompt"));
         Accept();
         Assert.False(SceneKit.Find("CloudPrompt").activeSelf);
-        Assert.Equal("gr_199", Text("CloudMessage"));
+        Assert.Equal("gr_199", TestHost.Text("CloudMessage"));
         Program.Run(new[] { "key", "escape" });
         Assert.False(SceneKit.Find("CloudMessage").activeSelf);
     }
@@ -95,7 +90,7 @@ public class ProfileTests
             TestHost.Start(() => PlayerPrefs.SetInt("numCoins", 70));
             TestHost.Press("GameController", "GameController.OnRestoreUnlockablesPressed");
             Accept();
-            Assert.Equal("gr_214", Text("CloudMessage"));
+            Assert.Equal("gr_214", TestHost.Text("CloudMessage"));
             Assert.Equal(70, GameController.numCoins);
         }, "SOCIAL_USER_ID", "nobody");
     }
@@ -107,7 +102,7 @@ public class ProfileTests
         With(() =>
         {
             TestHost.Start(() => PlayerPrefs.SetInt("highScore", 250));
-            Assert.Equal("2", Text("LevelText"));
+            Assert.Equal("2", TestHost.Text("LevelText"));
             Assert.Equal(45f / 115f, TestHost.Find<Image>("LevelProgressFill").fillAmount, 4);
             Assert.Matches("^gr_138 [0-9]{3}$", PlayerPrefs.GetString("playerName"));
 

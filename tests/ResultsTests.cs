@@ -11,11 +11,6 @@ public class ResultsTests
         return SceneKit.Find(name).activeInHierarchy;
     }
 
-    private static string Text(string name)
-    {
-        return TestHost.Find<UnityEngine.UI.Text>(name).text;
-    }
-
     private static void Start(params (string key, int value)[] prefs)
     {
         TestHost.Start(() =>
@@ -48,12 +43,12 @@ public class ResultsTests
         NetworkedPlayer.myPlayer.Die(null, NetworkedPlayer.DeathReport.GUN);
         TestHost.Wait(1.5f);
 
-        Assert.Equal(string.Format("{0}/{0}", match.TotalPlayers()), Text("RankValueText"));
-        Assert.Equal("0", Text("KillCountValueText"));
-        Assert.Equal("0%", Text("GearValueText"));
+        Assert.Equal(string.Format("{0}/{0}", match.TotalPlayers()), TestHost.Text("RankValueText"));
+        Assert.Equal("0", TestHost.Text("KillCountValueText"));
+        Assert.Equal("0%", TestHost.Text("GearValueText"));
         int points = PlayerPrefs.GetInt("highScore");
-        Assert.Equal("GR_179: " + points, Text("ScoreValueText"));
-        Assert.Equal((points / 10).ToString(), Text("CoinsValueText"));
+        Assert.Equal("GR_179: " + points, TestHost.Text("ScoreValueText"));
+        Assert.Equal((points / 10).ToString(), TestHost.Text("CoinsValueText"));
         Assert.Equal(points, PlayerPrefs.GetInt("mission_XP"));
         Assert.Equal(1, GameController.playerStats.offlineMatches);
         MenuMatchOverMP.Instance().Populate(1, 10);
@@ -104,9 +99,9 @@ public class ResultsTests
         MenuMatchOverMP.Instance().Populate(rank, outOf);
         GameController.difficulty = Difficulty.MEDIUM;
 
-        Assert.Equal(gearText, Text("GearValueText"));
-        Assert.Equal("GR_179: " + (spawned ? points.ToString() : "--"), Text("ScoreValueText"));
-        Assert.Equal(coins.ToString(), Text("CoinsValueText"));
+        Assert.Equal(gearText, TestHost.Text("GearValueText"));
+        Assert.Equal("GR_179: " + (spawned ? points.ToString() : "--"), TestHost.Text("ScoreValueText"));
+        Assert.Equal(coins.ToString(), TestHost.Text("CoinsValueText"));
         Assert.Equal(points, PlayerPrefs.GetInt("highScore"));
         Assert.Equal(spawned ? kills : 0, GameController.playerStats.offlineKills);
     }
@@ -149,7 +144,7 @@ public class ResultsTests
         TestHost.Wait(2f);
 
         Assert.Equal(40 + coinsWon, GameController.numCoins);
-        Assert.Equal("+" + coinsWon, Text("GetCoinsText"));
+        Assert.Equal("+" + coinsWon, TestHost.Text("GetCoinsText"));
         Assert.Equal(given + 1, PlayerPrefs.GetInt("numPrizesGiven"));
         Assert.Equal(lootBox, SceneKit.Find("LootBoxButton").activeSelf);
     }

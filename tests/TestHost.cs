@@ -51,6 +51,11 @@ public static class TestHost
         return SceneKit.Find(objectName).GetComponent<T>();
     }
 
+    public static string Text(string objectName)
+    {
+        return Find<UnityEngine.UI.Text>(objectName).text;
+    }
+
     public static string Press(string objectName, string componentMethod, string arg = null)
     {
         return Program.Press(objectName, componentMethod, arg);
