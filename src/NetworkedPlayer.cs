@@ -299,6 +299,16 @@ public class NetworkedPlayer : Photon.PunBehaviour {
 		}
 	}
 
+	/// <summary>
+	/// A pickup that was given is hidden on every client.
+	/// </summary>
+	private static void HidePickup(int pickupViewId) {
+		PhotonView pickupView = PhotonView.Find(pickupViewId);
+		if (pickupView != null) {
+			pickupView.GetComponent<WorldPickup>().isHidden = true;
+		}
+	}
+
 	private void ShowPickupIndicator(AmmoPickupUI.IndicatorType type) {
 		if (GameCamera.Instance() != null) {
 			PrefabFactory.Instance().CreatePickupUI(type, 1, transform.position + Vector3.up);
@@ -427,10 +437,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
 	/// </summary>
 	[PunRPC]
 	protected void GiveHealthPickup(int pickupViewId) {
-		PhotonView pickupView = PhotonView.Find(pickupViewId);
-		if (pickupView != null) {
-			pickupView.GetComponent<WorldPickup>().isHidden = true;
-		}
+		HidePickup(pickupViewId);
 		if (healthPacks < healthPackCapacity) {
 			healthPacks++;
 		}
@@ -442,10 +449,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
 
 	[PunRPC]
 	protected void GiveGrenadePickup(int pickupViewId) {
-		PhotonView pickupView = PhotonView.Find(pickupViewId);
-		if (pickupView != null) {
-			pickupView.GetComponent<WorldPickup>().isHidden = true;
-		}
+		HidePickup(pickupViewId);
 		if (grenades < grenadeCapacity) {
 			grenades++;
 		}
