@@ -30,6 +30,11 @@ public class MenuCharacter : Menu
     public override void OpenMenu()
     {
         base.OpenMenu();
+        // Step 1 of the menu tutorial points the player here; opening the menu completes it.
+        if (GameController.menuTutorialStatus == 1)
+        {
+            GameController.IncrementMenuTutorialStatus();
+        }
         CurrencyUI.Instance().Show(true);
         CheckCoins();
     }
