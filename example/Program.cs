@@ -204,7 +204,7 @@ public static class Program
     }
 
     /// <summary>
-    /// The object's active state and every text under it.
+    /// The object's active state, every text under it and what its audio sources play.
     /// </summary>
     public static string Show(string objectName)
     {
@@ -219,6 +219,13 @@ public static class Program
             if (text.text.Length > 0)
             {
                 output += string.Format("\n  {0}{1}: {2}", text.name, text.gameObject.activeInHierarchy ? "" : " (hidden)", text.text);
+            }
+        }
+        foreach (AudioSource source in go.GetComponentsInChildren<AudioSource>())
+        {
+            if (source.isPlaying)
+            {
+                output += string.Format("\n  {0}: plays {1}", source.name, source.clip != null ? source.clip.name : "one-shots");
             }
         }
         return output;

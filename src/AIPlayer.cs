@@ -25,6 +25,8 @@ public class AIPlayer : NetworkedPlayer {
 		Vector3 position = Arena.Current().NormalizedPositionToWalkablePosition(new Vector2(Random.value, Random.value), out normalized, true);
 		AIPlayer aiPlayer = PhotonNetwork.InstantiateSceneObject("Prefabs/AIPlayer", position, Quaternion.identity, 0, new object[] { botName }).GetComponent<AIPlayer>();
 		aiPlayer.fakeName = botName;
+		// Counted at once, so the next bot made before this one starts gets the next name.
+		MatchManager.Instance().AddNetworkedPlayer(aiPlayer);
 		aiPlayer.spawnWhenPlaced = start;
 		return aiPlayer;
 	}

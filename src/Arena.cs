@@ -33,9 +33,10 @@ public class Arena : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Brings the local player into the match at a random spot.
+	/// Starts the wind and brings the local player into the match at a random spot.
 	/// </summary>
 	public void Initialize() {
+		SoundManager.PlayWindLoop();
 		Vector2 normalized;
 		Vector3 start = NormalizedPositionToWalkablePosition(new Vector2(Random.value, Random.value), out normalized, true);
 		PhotonNetwork.Instantiate("Prefabs/Player", start, Quaternion.identity, 0, null);

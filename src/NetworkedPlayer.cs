@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -415,12 +416,20 @@ public class NetworkedPlayer : Photon.PunBehaviour {
 			}
 		}
 		if (this == myPlayer) {
-			// Solo has no teams to count: the rank is the number of players still on the scoreboard.
 			if (MatchManager.Instance().gameType == GameType.SOLO) {
-				MenuMatchOverMP.Instance().Populate(MatchManager.Instance().RemainingPlayers(), MatchManager.Instance().TotalPlayers());
+				StartCoroutine(PopulateSoloResults());
 			}
 			MatchManager.Instance().WaitForTeamToDie(team);
 		}
+	}
+
+	/// <summary>
+	/// Solo has no teams to count: the rank is one more than the players left on the scoreboard. The
+	/// results fill when the team path fills them, after its first wait, and so before it does.
+	/// </summary>
+	private IEnumerator PopulateSoloResults() {
+		yield return new WaitForSeconds(1.0f);
+		MenuMatchOverMP.Instance().Populate(MatchManager.Instance().RemainingPlayers() + 1, MatchManager.Instance().TotalPlayers());
 	}
 
 	[PunRPC]

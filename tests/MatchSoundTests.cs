@@ -29,8 +29,7 @@ public class MatchSoundTests
         TestHost.Press("MenuStart", "MenuStart.PlayMusic");
         Assert.True(music.isPlaying);
         Assert.Equal("MenuMusic", music.clip.name);
-        TestHost.Press("MenusManager", "MenusManager.CloseAllMenus");
-        SoundManager.PlayWindLoop();
+        TestHost.Press("PlayButton", "MenuSwitchButton.OnClick");
         TestHost.Wait(0.5f);
         Assert.True(music.isPlaying);
         Assert.Equal("Wind", music.clip.name);

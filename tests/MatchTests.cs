@@ -72,11 +72,14 @@ public class MatchTests
         Assert.Equal("15", TestHost.Text("NumBotsText"));
         Assert.Equal("16", TestHost.Text("PlayersLeftText"));
         Assert.Equal(15, match.NumAiPlayers());
+        Assert.Equal(15, MatchRun.Bots().Select(b => b.fakeName).Distinct().Count());
         Assert.All(match.NetworkedPlayers(), np => Assert.True(np.hasSpawned));
         WorldPickup[] loot = Object.FindObjectsOfType<WorldPickup>();
         Assert.Equal(5 + 20, loot.Length);
         Assert.All(loot, p => Assert.True(p.IsSetUp() && p.transform.position.y == 0f));
         Assert.All(match.arena.lootAreas, a => Assert.Contains(loot, p => Vector3.Distance(p.transform.position, a.transform.position) <= 5f));
+        // Two bots made in one frame get two names.
+        Assert.NotEqual(AIPlayer.Create(false).fakeName, AIPlayer.Create(false).fakeName);
     }
 
     [Fact]
@@ -259,6 +262,8 @@ public class MatchTests
         Assert.False(SceneKit.Find("GameplayCanvas").activeSelf);
         Assert.Equal(15, match.GetComponentsInChildren<Body>(true).Length);
         Assert.All(match.GetComponentsInChildren<Animator>(true), a => Assert.False(a.enabled));
+        TestHost.Wait(0.3f);
+        Assert.True(SceneKit.Find("PictureButton").activeSelf);
     }
 
     [Fact]
