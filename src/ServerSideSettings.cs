@@ -51,7 +51,6 @@ public class ServerSideSettings : MonoBehaviour
 
         public string news = string.Empty;
         public int latestVersion;
-        public string updateUrl = string.Empty;
         public int alertId;
         public string alertMessage = string.Empty;
 
@@ -162,15 +161,6 @@ public class ServerSideSettings : MonoBehaviour
         bool newer = CurrentSettings().latestVersion > VersionCode;
         updatePrompt.SetActive(newer);
         return newer;
-    }
-
-    /// <summary>
-    /// Wired to the update prompt's button.
-    /// </summary>
-    public void OpenUpdatePage()
-    {
-        updatePrompt.SetActive(false);
-        Application.OpenURL(CurrentSettings().updateUrl);
     }
 
     /// <summary>

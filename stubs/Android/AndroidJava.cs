@@ -21,27 +21,7 @@ namespace UnityEngine
             Debug.Log(string.Format("AndroidJava: {0}.{1}({2})", className, member, list));
         }
 
-        public void Call(string methodName, params object[] args) { Record(methodName, args); }
-
-        public ReturnType Call<ReturnType>(string methodName, params object[] args)
-        {
-            Record(methodName, args);
-            return default(ReturnType);
-        }
-
         public void CallStatic(string methodName, params object[] args) { Record(methodName, args); }
-
-        public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
-        {
-            Record(methodName, args);
-            return default(ReturnType);
-        }
-
-        public FieldType Get<FieldType>(string fieldName)
-        {
-            Record(fieldName, null);
-            return default(FieldType);
-        }
 
         public FieldType GetStatic<FieldType>(string fieldName)
         {

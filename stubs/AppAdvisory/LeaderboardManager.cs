@@ -1,4 +1,4 @@
-// Stands in for AppAdvisory.social's LeaderboardManager: signs in through Social and keeps the reported score locally.
+// Stands in for AppAdvisory.social's LeaderboardManager: signs in through Social and writes the reported score to the log.
 using UnityEngine;
 
 namespace AppAdvisory.social
@@ -11,11 +11,8 @@ namespace AppAdvisory.social
 
         static LeaderboardManager()
         {
-            EngineHost.onReset += () => { LEADERBOARDID = null; LEADERBOARD_INIT_IS_INITIALIZED = false; initialized = false; LastReportedScore = 0; };
+            EngineHost.onReset += () => { LEADERBOARDID = null; LEADERBOARD_INIT_IS_INITIALIZED = false; initialized = false; };
         }
-
-        /// <summary>The last score given to ReportScore (what the leaderboard would hold for us).</summary>
-        public static int LastReportedScore { get; private set; }
 
         public static void Init()
         {
@@ -26,7 +23,6 @@ namespace AppAdvisory.social
 
         public static void ReportScore(int score)
         {
-            LastReportedScore = score;
             Debug.Log(string.Format("Leaderboard {0}: score {1}", LEADERBOARDID, score));
         }
     }

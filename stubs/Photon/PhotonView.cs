@@ -23,8 +23,6 @@ public class PhotonView : Photon.MonoBehaviour
     /// <summary>Ours when we created it; scene objects belong to the master client.</summary>
     public bool isMine { get { return ownerId == 0 ? PhotonNetwork.isMasterClient : ownerId == PhotonNetwork.player.ID; } }
 
-    public bool isSceneView { get { return ownerId == 0; } }
-
     /// <summary>The data passed to Instantiate/InstantiateSceneObject.</summary>
     public object[] instantiationData { get { return PhotonNetwork.DataOf(id); } }
 

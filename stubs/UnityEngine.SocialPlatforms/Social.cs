@@ -66,7 +66,6 @@ namespace UnityEngine
         public static SocialPlatforms.ISocialPlatform Active
         {
             get { return active ?? (active = new SocialPlatforms.LocalPlatform()); }
-            set { active = value; }
         }
 
         public static SocialPlatforms.ILocalUser localUser { get { return Active.localUser; } }

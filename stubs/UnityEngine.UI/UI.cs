@@ -52,11 +52,7 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         [SerializeField] private string m_Text = string.Empty;
-        [SerializeField] private bool m_RichText = true;
 
         public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
-
-        /// <summary>Markup such as &lt;color=#CCFFFF&gt; in the text is interpreted, not shown.</summary>
-        public bool supportRichText { get { return m_RichText; } set { m_RichText = value; } }
     }
 }

@@ -18,9 +18,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Vertical field of view in degrees.</summary>
-        public float fieldOfView { get { return fov; } set { fov = value; } }
-
         public RenderTexture targetTexture { get { return target; } set { target = value; } }
 
         public int pixelWidth { get { return target != null ? target.width : Screen.width; } }

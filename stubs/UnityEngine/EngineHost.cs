@@ -18,7 +18,6 @@ namespace UnityEngine
         internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
         private static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         private static string pendingScene;
-        internal static string activeScene = "";
 
         public static event Action onReset;
 
@@ -93,7 +92,6 @@ namespace UnityEngine
             nextFrame.Clear();
             resources.Clear();
             pendingScene = null;
-            activeScene = "";
             Input.pending.Clear();
             Input.released.Clear();
             Time.Reset();
@@ -122,7 +120,6 @@ namespace UnityEngine
             pendingScene = null;
             foreach (GameObject go in objects.ToArray())
                 if (!go.destroyed && go.transform.parent == null && !go.persistent && !go.asset) go.DestroyNow();
-            activeScene = name;
             scenes[name]();
         }
 

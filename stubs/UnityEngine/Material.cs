@@ -45,7 +45,6 @@ namespace UnityEngine
         public void SetInt(string name, int value) { properties[name] = (float)value; }
         public int GetInt(string name) { return (int)Get<float>(name); }
         public void SetVector(string name, Vector4 value) { properties[name] = value; }
-        public Vector4 GetVector(string name) { return Get<Vector4>(name); }
         public void SetTextureScale(string name, Vector2 value) { properties[name + "_ST"] = value; }
         public Vector2 GetTextureScale(string name) { return properties.ContainsKey(name + "_ST") ? Get<Vector2>(name + "_ST") : new Vector2(1f, 1f); }
     }

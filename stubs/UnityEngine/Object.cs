@@ -13,8 +13,6 @@ namespace UnityEngine
 
         public virtual string name { get { return objectName; } set { objectName = value; } }
 
-        public int GetInstanceID() { return instanceId; }
-
         public override int GetHashCode() { return instanceId; }
 
         public override bool Equals(object other)
@@ -42,11 +40,6 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t = 0f)
         {
             if (obj) EngineHost.ScheduleDestroy(obj, Time.time + t);
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            if (obj) obj.DestroyNow();
         }
 
         public static void DontDestroyOnLoad(Object target)

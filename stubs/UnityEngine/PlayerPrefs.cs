@@ -87,8 +87,6 @@ namespace UnityEngine
 
         public static void DeleteKey(string key) { Remove(key); }
 
-        public static void DeleteAll() { store = new Store(); }
-
         /// <summary>Writes every value to the file.</summary>
         public static void Save()
         {

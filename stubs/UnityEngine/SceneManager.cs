@@ -1,15 +1,7 @@
-// Stand-in for UnityEngine.SceneManagement: scene loading shares the engine's loader.
+// Stand-in for UnityEngine.SceneManagement: the namespace is only imported, so it holds one empty type.
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        internal Scene(string name) { this.name = name; }
-        public string name { get; }
-    }
-
     public static class SceneManager
     {
-        public static void LoadScene(string sceneName) { EngineHost.RequestLoad(sceneName); }
-        public static Scene GetActiveScene() { return new Scene(EngineHost.activeScene); }
     }
 }

@@ -10,9 +10,6 @@ namespace UnityEngine
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
 
-        // Frame time of the player loop (not wall-clock time), so runs are repeatable.
-        public static float realtimeSinceStartup { get { return unscaledTime; } }
-
         internal static void Advance(float dt)
         {
             frameCount++;

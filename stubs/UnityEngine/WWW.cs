@@ -69,8 +69,6 @@ namespace UnityEngine
 
         public override bool keepWaiting { get { return !done; } }
 
-        public bool isDone { get { return done; } }
-
         /// <summary>Null on success; otherwise the status ("404 Not Found") or the transport error.</summary>
         public string error { get { return done ? failure : null; } }
 
