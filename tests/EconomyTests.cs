@@ -179,34 +179,50 @@ public class EconomyTests
         Assert.Equal(!purpleDone, TestHost.Find<UnityEngine.UI.Button>("PurpleButton").enabled);
     }
 
+    /// <summary>
+    /// From play: a first match, the first crate, the character menu again (tutorial step 2), then
+    /// the box opens after the video and waits 7 minutes.
+    /// </summary>
     [Fact]
-    public void RewardBoxOpensForCoinsAfterVideo()
+    public void J6_RewardBoxOpensAfterTheFirstMatchAndCrate()
     {
-        Start(null, ("matchesRun", 1), ("menuTutorialStatus", 2));
+        Start(null);
+        TestHost.Press("PlayButton", "MenuSwitchButton.OnClick");
+        TestHost.Wait(14f);
+        NetworkedPlayer.myPlayer.Die(null, NetworkedPlayer.DeathReport.GUN);
+        TestHost.Wait(5f);
+        TestHost.Press("MenuMatchOverMP", "MenuMatchOverMP.FreeCoinsPressed");
+        TestHost.Wait(8f);
+        TestHost.Press("SingleHomeButton", "MenuSwitchButton.OnClick");
+        TestHost.Wait(0.1f);
+        Assert.False(Active("PrizeButton"));
+        OpenCrate();
+        TestHost.Press("LootBox", "LootBox.FinishLootBox", "true");
+        TestHost.Wait(1f);
+        TestHost.Press("CharacterBackButton", "MenuSwitchButton.OnClick");
+        TestHost.Press("CharacterButton", "MenuSwitchButton.OnClick");
+        TestHost.Press("CharacterBackButton", "MenuSwitchButton.OnClick");
         TestHost.Wait(0.1f);
         Assert.True(Active("PrizeButton"));
-        Assert.False(Active("TimeButton"));
 
+        int coins = GameController.numCoins;
         TestHost.Press("RewardBox", "RewardBox.WatchVidForReward");
         int prize = int.Parse(TestHost.Text("CoinPrizeText").Substring(1));
         Assert.InRange(prize, 20, 32);
         TestHost.Wait(3f);
-        Assert.Equal(40 + prize, GameController.numCoins);
-        Assert.Equal(1, PlayerPrefs.GetInt("prizeNum"));
+        Assert.Equal(coins + prize, GameController.numCoins);
         Assert.False(Active("PrizeButton"));
-        Assert.True(Active("TimeButton"));
-
+        Assert.InRange(TestHost.Find<UnityEngine.UI.Image>("FillTimer").fillAmount, 0f, 0.01f);
         TestHost.Press("RewardBox", "RewardBox.CheckTime");
         Assert.Equal(WizTimer.Instance().GetTimerString(), TestHost.Text("TimerText"));
         Assert.Contains(TestHost.Text("TimerText"), new string[] { "07:00", "06:59" });
     }
 
     /// <summary>
-    /// After the 1st, 2nd, 3rd and later prizes the box waits 7, 20, 60 and 120 minutes; the
-    /// fill bar starts empty over that wait.
+    /// After the 2nd, 3rd and later prizes the box waits 20, 60 and 120 minutes (the 1st's 7 is
+    /// above); the fill bar starts empty over that wait.
     /// </summary>
     [Theory]
-    [InlineData(0, 7)]
     [InlineData(1, 20)]
     [InlineData(2, 60)]
     [InlineData(3, 120)]
@@ -305,17 +321,18 @@ public class EconomyTests
     /// An approved purchase grants what ProcessPurchase names, confirms and closes the store.
     /// </summary>
     [Theory]
-    [InlineData("BuyCoins1", "coins1", 0, 300, 0, 0)]
-    [InlineData("BuyGems2", "gems2", 0, 0, 150, 0)]
-    [InlineData("BuyPack1", "pack1", 0, 300, 30, 1)]
-    [InlineData("BuyPack2", "pack2", 1, 700, 150, 1)]
-    [InlineData("BuyPack3", "pack3", 0, 600, 200, 1)]
-    [InlineData("BuyNoAds", "noads", 0, 0, 0, 1)]
+    [InlineData("BuyCoins1", "Coins1", 0, 300, 0, 0)]
+    [InlineData("BuyGems2", "Gems2", 0, 0, 150, 0)]
+    [InlineData("BuyPack1", "Pack1", 0, 300, 30, 1)]
+    [InlineData("BuyPack2", "Pack2", 1, 700, 150, 1)]
+    [InlineData("BuyPack3", "Pack3", 0, 600, 200, 1)]
+    [InlineData("BuyNoAds", "NoAds", 0, 0, 0, 1)]
+    [InlineData("BuyChristmasPack", "PackChristmas", 0, 0, 10, 1)]
     public void ApprovedPurchaseGrantsItsGoods(string buy, string product, int noAds, int coins, int gems, int noAdsAfter)
     {
         Start(null, ("noAds", noAds));
         Purchaser.Instance().ShowCoins();
-        TestStore.Approve("wiz_gunsroyale_" + product);
+        TestStore.Approve((string)typeof(Purchaser).GetField("kProductID" + product).GetValue(null));
         TestHost.Press("Purchaser", "Purchaser." + buy);
 
         Assert.Equal(40 + coins, GameController.numCoins);
@@ -324,22 +341,11 @@ public class EconomyTests
         Assert.True(Active("ConfirmationPanel"));
         Assert.False(Active("StoreCanvas"));
         Assert.Equal((40 + coins).ToString(), TestHost.Text("CoinsText"));
-    }
-
-    [Fact]
-    public void ApprovedChristmasPackUnlocksItsClothes()
-    {
-        Start(null);
-        TestStore.Approve("wiz_gunsroyale_packchristmas");
-        TestHost.Press("Purchaser", "Purchaser.BuyChristmasPack");
-
-        foreach (string id in new string[] { "clothing_shoes_37", "clothing_shirt_40", "clothing_pants_32", "clothing_hat_30", "clothing_glasses_37" })
+        if (product == "PackChristmas")
         {
-            Assert.True(Clothing.IsIdUnlocked(id));
+            Assert.All(new string[] { "clothing_shoes_37", "clothing_shirt_40", "clothing_pants_32", "clothing_hat_30", "clothing_glasses_37" }, id => Assert.True(Clothing.IsIdUnlocked(id)));
+            Assert.Equal(1, PlayerPrefs.GetInt("BoughtChristmasPack"));
+            Assert.False(SceneKit.Find("ChristmasOfferButton").activeSelf);
         }
-        Assert.Equal(10, GameController.numGems);
-        Assert.Equal(1, AdController.noAds);
-        Assert.Equal(1, PlayerPrefs.GetInt("BoughtChristmasPack"));
-        Assert.False(SceneKit.Find("ChristmasOfferButton").activeSelf);
     }
 }

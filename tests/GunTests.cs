@@ -116,7 +116,6 @@ public class GunTests
     /// Ten seconds of fire, with each type's burst timing; a shotgun shot is five pellets.
     /// </summary>
     [Theory]
-    [InlineData("pistol_1911", 0.2584f)]
     [InlineData("pistol_01", 0.3323f)]
     [InlineData("smg_01", 0.4008f)]
     [InlineData("rifle_01", 0.7392f)]

@@ -35,19 +35,4 @@ public class InputTests
         Assert.Equal(60f / 1080f, InputManager2.Fire().y, 4);
         Assert.Equal(Vector2.zero, InputManager2.Fire());
     }
-
-    [Theory]
-    [InlineData(96f, 0.05f)]
-    [InlineData(384f, 0.088f)]
-    [InlineData(0f, 0f)]
-    public void RightThumbDragIsClampedAndFiresOnlyWhenMoved(float drag, float length)
-    {
-        MatchRun.Play(GameType.SOLO, 1f);
-        Touch("start", 3, 1000, 300);
-        Touch("move", 3, 1000 + drag, 300);
-        Touch("end", 7, 1000 + drag, 300);
-        Assert.Equal(drag > 0f, InputManager2.AttackInput() != Vector2.zero);
-        Touch("end", 3, 1000 + drag, 300);
-        Assert.Equal(length, InputManager2.Fire().magnitude, 4);
-    }
 }

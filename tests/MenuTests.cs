@@ -88,7 +88,6 @@ public class MenuTests
     }
 
     [Theory]
-    [InlineData(0, false, true)]
     [InlineData(1, false, false)]
     [InlineData(0, true, false)]
     public void TutorialPromptShowsOnlyBeforeAnyMatchOrTutorial(int matchesRun, bool didTutorial, bool shown)

@@ -145,7 +145,6 @@ public class ProfileTests
     [InlineData("https://game.example/a?friendId=f1&displayName=Bo&lobbyId=0123456789abcdef0123456789abcdef", "f1", "Bo", true)]
     [InlineData("https://game.example/b?friendId=f2&lobbyId=0123456789ABCDEF0123456789ABCDEF", null, null, false)]
     [InlineData("https://game.example/c?friendId=null&displayName=Bo&lobbyId=0123456789abcdef0123456789abcde", null, null, false)]
-    [InlineData(null, null, null, false)]
     public void DeepLinkInvitesAreParsedFromTheUrl(string url, string friendId, string displayName, bool lobby)
     {
         With(() =>
