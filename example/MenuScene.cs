@@ -275,8 +275,9 @@ public static class MenuScene
 
     /// <summary>
     /// The start menu: title and menu animators, news, reward box, ranks and trophies, spend badge,
-    /// upgrades, offers, the menu switch buttons, solos, stats, sign-in, the quit handler of the
-    /// back key and the game lobby beside the panel.
+    /// upgrades, offers, the menu switch buttons (play also shows matchmaking), the game types,
+    /// stats, sign-in, the quit handler of the back key and the game lobby beside the panel with
+    /// the button that shows it.
     /// </summary>
     private static MenuStart BuildStart(Transform canvas, GameController game, ServerSideSettings server, LobbyManager lobby, PromoButton promo, GameObject matchmaking)
     {
@@ -311,9 +312,11 @@ public static class MenuScene
         Switch(p, "CharacterButton", MenuType.CHARACTER);
         Parts(start, Switch(p, "FriendsButton", MenuType.FRIENDS).transform, false, "friendsButtonGreyOut");
         Switch(p, "SettingsButton", MenuType.SETTINGS);
-        Switch(p, "PlayButton", MenuType.MP_JOIN);
+        Switch(p, "PlayButton", MenuType.MP_JOIN).GetComponent<Button>().onClick.AddListener(() => MenusManager.Instance().OpenMatchmakingMenu());
         Obj(p, "QuitBack").AddComponent<QuitBack>();
         Btn(p, "SolosButton", () => GameController.SelectedGameType = GameType.SOLO).gameObject.AddComponent<SolosButton>();
+        Btn(p, "DuosButton", () => GameController.SelectedGameType = GameType.DUO);
+        Btn(p, "SquadsButton", () => GameController.SelectedGameType = GameType.SQUAD);
         GameObject signIn = Obj(p, "SignInBG");
         signIn.AddComponent<SignInBG>();
         Btn(signIn.transform, "SignInButton").gameObject.AddComponent<SignInButton>();
@@ -324,6 +327,7 @@ public static class MenuScene
         Add<Image>(scores, "levelProgressFill", scores.transform);
 
         GameObject lobbyMenu = Part(start, "gameLobbyMenuObj", start.transform, false, "GameLobbyMenu");
+        Btn(p, "LobbyButton", () => lobbyMenu.SetActive(true));
         GameInvitePanel invites = SceneKit.Child<GameInvitePanel>(lobbyMenu.transform, "GameInvitePanel");
         Transform entries = Wire(invites, "entryParent", Obj(invites.transform, "InviteEntries").transform);
         GameInviteEntry entry = Wire(invites, "entryPrefab", SceneKit.Child<GameInviteEntry>(entries, "GameInviteEntry", false));
@@ -426,8 +430,7 @@ public static class MenuScene
         Add<Animator>(menu, "pictureButton", p).gameObject.AddComponent<Button>();
         Transform continueButtons = Part(menu, "continueButtons", p).transform;
         Wire(menu, "playAgainButtons", new Button[] { Btn(continueButtons, "PlayAgainButton") });
-        MenuSwitchButton home = Switch(continueButtons, "HomeButton", MenuType.START, true);
-        BackKey(home, 1, home.OnClick);
+        BackKey(Switch(continueButtons, "HomeButton", MenuType.START, true), 1);
         Wire(menu, "singleHomeButton", Switch(p, "SingleHomeButton", MenuType.START, true).gameObject).SetActive(false);
         Parts(menu, p, false, "rewardedAdButton", "RateUsButton", "freeCoinsButton", "lootBoxButton");
         GameObject noAds = Part(menu, "noAdsButton", p, false);
@@ -535,10 +538,13 @@ public static class MenuScene
     /// <summary>
     /// Makes a button the back key's target at that priority; BackButton.Press clicks it.
     /// </summary>
-    private static void BackKey(Component button, int priority, UnityAction onClick)
+    private static void BackKey(Component button, int priority, UnityAction onClick = null)
     {
         button.gameObject.AddComponent<BackButton>().priority = priority;
-        button.GetComponent<Button>().onClick.AddListener(onClick);
+        if (onClick != null)
+        {
+            button.GetComponent<Button>().onClick.AddListener(onClick);
+        }
     }
 
     private static void Back(Transform parent, string name, int priority, UnityAction onClick)
@@ -546,9 +552,14 @@ public static class MenuScene
         BackKey(Btn(parent, name), priority, onClick);
     }
 
+    /// <summary>
+    /// A button whose click runs its MenuSwitchButton.
+    /// </summary>
     private static MenuSwitchButton Switch(Transform parent, string name, MenuType type, bool leaveMatch = false)
     {
-        MenuSwitchButton button = Btn(parent, name).gameObject.AddComponent<MenuSwitchButton>();
+        Button clicked = Btn(parent, name);
+        MenuSwitchButton button = clicked.gameObject.AddComponent<MenuSwitchButton>();
+        clicked.onClick.AddListener(button.OnClick);
         SceneKit.Set(button, "menuType", type);
         SceneKit.Set(button, "leaveMatch", leaveMatch);
         return button;
@@ -559,8 +570,7 @@ public static class MenuScene
     /// </summary>
     private static void SwitchBack(Transform parent, string name)
     {
-        MenuSwitchButton button = Switch(parent, name, MenuType.START);
-        BackKey(button, 1, button.OnClick);
+        BackKey(Switch(parent, name, MenuType.START), 1);
     }
 
     /// <summary>

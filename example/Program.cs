@@ -1,7 +1,9 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using ExitGames.Client.Photon.Chat;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -61,6 +63,17 @@ public static class Program
                 return null;
             case "press":
                 return Press(words[1], words[2], words.Length > 3 ? string.Join(" ", words, 3, words.Length - 3) : null);
+            case "click":
+                Button button = Find(words[1]).GetComponent<Button>();
+                if (button == null)
+                {
+                    throw new ArgumentException(words[1] + " has no Button");
+                }
+                button.onClick.Invoke();
+                EngineHost.RunFrame(FrameTime);
+                return null;
+            case "remote":
+                return Remote(words[1], words[2], words.Length > 3 ? words[3] : null);
             case "key":
                 if (words[1] != "escape")
                 {
@@ -125,15 +138,11 @@ public static class Program
     /// </summary>
     public static string Press(string objectName, string componentMethod, string arg)
     {
-        GameObject go = SceneKit.Find(objectName);
-        if (go == null)
-        {
-            throw new ArgumentException("no object " + objectName);
-        }
+        GameObject go = Find(objectName);
         int dot = componentMethod.LastIndexOf('.');
         string typeName = componentMethod.Substring(0, dot);
         string methodName = componentMethod.Substring(dot + 1);
-        Component target = Array.Find(go.GetComponents<Component>(), c => c.GetType().Name == typeName);
+        Component target = Array.Find(go.GetComponents<Component>(), c => IsOrDerives(c.GetType(), typeName));
         if (target == null)
         {
             throw new ArgumentException(objectName + " has no " + typeName);
@@ -141,7 +150,7 @@ public static class Program
         MethodInfo method = null;
         for (Type t = target.GetType(); t != null && method == null; t = t.BaseType)
         {
-            foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 if (m.Name == methodName && m.GetParameters().Length >= (arg == null ? 0 : 1))
                 {
@@ -163,6 +172,91 @@ public static class Program
         object result = method.Invoke(target, values);
         EngineHost.RunFrame(FrameTime);
         return result != null ? result.ToString() : null;
+    }
+
+    private static GameObject Find(string objectName)
+    {
+        GameObject go = SceneKit.Find(objectName);
+        if (go == null)
+        {
+            throw new ArgumentException("no object " + objectName);
+        }
+        return go;
+    }
+
+    private static bool IsOrDerives(Type type, string typeName)
+    {
+        for (Type t = type; t != null; t = t.BaseType)
+        {
+            if (t.Name == typeName)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// What the server announces of a simulated remote client: it joins the room (printing what
+    /// it was sent) or leaves it, or a friend's client comes online and publishes its status.
+    /// </summary>
+    private static string Remote(string what, string name, string room)
+    {
+        switch (what)
+        {
+            case "join":
+                PhotonPlayer remote;
+                RemoteJoin(name, out remote);
+                return name + " was sent: " + string.Join(", ", PhotonNetwork.SentRpcs(remote).GroupBy(r => r.methodName).Select(g => g.Key + " x" + g.Count()));
+            case "leave":
+                PhotonPlayer leaving = Array.Find(PhotonNetwork.playerList, p => !p.IsLocal && p.NickName == name);
+                if (leaving == null)
+                {
+                    throw new ArgumentException("no remote player " + name);
+                }
+                PhotonNetwork.RemoveSimulatedPlayer(leaving);
+                EngineHost.RunFrame(FrameTime);
+                return null;
+            case "friend":
+                RemoteFriend(name, room);
+                EngineHost.RunFrame(FrameTime);
+                return null;
+            default:
+                throw new ArgumentException("unknown remote command " + what);
+        }
+    }
+
+    /// <summary>
+    /// A remote human joins the match, with the player object its client creates.
+    /// </summary>
+    public static NetworkedPlayer RemoteJoin(string nickName, out PhotonPlayer remote)
+    {
+        if (MatchManager.Instance() == null)
+        {
+            throw new ArgumentException("no match to join");
+        }
+        remote = PhotonNetwork.AddSimulatedPlayer(nickName);
+        NetworkedPlayer np = PhotonNetwork.InstantiateAs(remote, "Prefabs/Player", Vector3.zero, Quaternion.identity, null).GetComponent<NetworkedPlayer>();
+        // Its client lists itself, as every client's MatchManager does when it starts.
+        MatchManager.Instance().photonView.RPC("UpdateMatchScoreboard", PhotonTargets.All, 0, remote, -1, 0, 0, 0);
+        Frames(0.1f);
+        return np;
+    }
+
+    /// <summary>
+    /// The client of a friend comes online on this game's version, in the room given if any, and
+    /// publishes its status.
+    /// </summary>
+    public static void RemoteFriend(string friendId, string room)
+    {
+        NetworkManagerWiz.FriendStatus status = new NetworkManagerWiz.FriendStatus();
+        status.friendId = friendId;
+        status.isOnline = true;
+        status.roomName = room ?? string.Empty;
+        status.version = NetworkManagerWiz.GameVersion;
+        ChatClient client = new ChatClient(null);
+        client.Connect(string.Empty, NetworkManagerWiz.GameVersion, new AuthenticationValues(friendId));
+        client.SetOnlineStatus(ChatUserStatus.Online, JsonUtility.ToJson(status));
     }
 
     private static object Convert(string arg, Type type)

@@ -1,19 +1,23 @@
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
+using ExitGames.Client.Photon.Chat;
 using UnityEngine;
 
 /// <summary>
 /// Photon connection, matchmaking and friends. The game starts offline (matches against bots in a
 /// local room); going online connects to Photon. Joining creates or joins a room with the "map"
-/// and "gameType" properties the match reads, and the arena scene loads once in the room.
+/// and "gameType" properties the match reads, and the arena scene loads once in the room. Friends
+/// learn each other's status through Photon Chat.
 /// </summary>
-public class NetworkManagerWiz : MonoBehaviour {
+public class NetworkManagerWiz : MonoBehaviour, IChatClientListener {
 	public const string GameVersion = "1.0";
 
 	private static NetworkManagerWiz instance;
 
 	[SerializeField]
 	private byte maxPlayers = 16;
+	[SerializeField]
+	private string chatAppId = string.Empty;
 
 	private readonly List<FriendStatus> friends = new List<FriendStatus>();
 
@@ -21,6 +25,8 @@ public class NetworkManagerWiz : MonoBehaviour {
 	/// The local player's status as published to friends (JSON of a FriendStatus).
 	/// </summary>
 	private string publishedStatus = string.Empty;
+
+	private ChatClient chat;
 
 	/// <summary>
 	/// A join asked for while the online connection was still being made.
@@ -62,6 +68,14 @@ public class NetworkManagerWiz : MonoBehaviour {
 		DontDestroyOnLoad(gameObject);
 		instance = this;
 		EnterOfflineMode(false);
+	}
+
+	/// <summary>
+	/// The profile has its friend id by now: it is the chat user friends follow.
+	/// </summary>
+	private void Start() {
+		chat = new ChatClient(this);
+		chat.Connect(chatAppId, GameVersion, new AuthenticationValues(PlayerPrefs.GetString("friendId")));
 	}
 
 	public static bool IsInOfflineMode() {
@@ -128,6 +142,7 @@ public class NetworkManagerWiz : MonoBehaviour {
 			status.version = GameVersion;
 		}
 		publishedStatus = JsonUtility.ToJson(status);
+		chat.SetOnlineStatus(ChatUserStatus.Online, publishedStatus);
 	}
 
 	/// <summary>
@@ -137,7 +152,12 @@ public class NetworkManagerWiz : MonoBehaviour {
 		return friendId + ":" + displayName;
 	}
 
+	/// <summary>
+	/// The friends with the statuses they have published.
+	/// </summary>
 	public List<FriendStatus> Friends() {
+		chat.AddFriends(friends.ConvertAll(f => f.friendId).ToArray());
+		chat.Service();
 		return friends;
 	}
 
@@ -221,6 +241,19 @@ public class NetworkManagerWiz : MonoBehaviour {
 	}
 
 	#region Photon callbacks
+	/// <summary>
+	/// A friend's published status replaces what was known of it; the name stays the one stored.
+	/// </summary>
+	public void OnStatusUpdate(string user, int status, bool gotMessage, object message) {
+		int index = friends.FindIndex(f => f.friendId == user);
+		if (index >= 0 && gotMessage) {
+			FriendStatus published = JsonUtility.FromJson<FriendStatus>((string)message);
+			published.friendId = user;
+			published.displayName = friends[index].displayName;
+			friends[index] = published;
+		}
+	}
+
 	private void OnConnectedToMaster() {
 		if (pendingJoin != null) {
 			System.Action join = pendingJoin;
