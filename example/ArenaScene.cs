@@ -2,8 +2,9 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The match scene as its scene file holds it: the match manager, the map with its loot areas, the
-/// camera rig, the HUD and the touch input. Players, bots and loot arrive through Photon.
+/// The match scene as its scene file holds it: the match manager, the map with its loot areas,
+/// water and hologram enemy, the camera rig, the HUD and the touch input. Players, bots and loot
+/// arrive through Photon.
 /// </summary>
 public static class ArenaScene
 {
@@ -46,7 +47,8 @@ public static class ArenaScene
 
     /// <summary>
     /// The map: its corners, the loot areas and a building whose roof hides while the followed
-    /// player is inside, walls the editor groups, and the safe-area ring.
+    /// player is inside, walls the editor groups, the safe-area ring, a pond ragdolls splash in
+    /// and a hologram enemy that appears with its effect and sound.
     /// </summary>
     private static Arena BuildArena()
     {
@@ -82,6 +84,13 @@ public static class ArenaScene
 
         SafeAreaLine ring = SceneKit.Child<SafeAreaLine>(root.transform, "SafeAreaLine");
         SceneKit.Child<LineRenderer>(ring.transform, "Line").sharedMaterial = new Material(Shader.Find("Standard"));
+
+        Box(root.transform, "Water", new Vector3(0f, -0.5f, -42f), new Vector3(30f, 1f, 12f), "Water").isTrigger = true;
+        HologramEnemy hologram = SceneKit.Child<HologramEnemy>(root.transform, "HologramEnemy");
+        hologram.transform.localPosition = new Vector3(0f, 0f, 10f);
+        Prefabs.WireHologram(hologram);
+        SceneKit.Set(hologram, "spawnSound", AudioClip.Create("HologramSpawn", 22050, 1, 44100, false));
+        SceneKit.Set(hologram, "dieSound", AudioClip.Create("HologramDie", 22050, 1, 44100, false));
         return arena;
     }
 
@@ -148,9 +157,10 @@ public static class ArenaScene
     }
 
     /// <summary>
-    /// UIManager (with its own PhotonView) and the HUD under it: countdown, scores, ping warning,
-    /// kill feed, the health-pack and grenade slots and the scores button; beside it the quit
-    /// prompt that the back key opens.
+    /// UIManager (with its own PhotonView) and the HUD under it: the pulsing countdown, scores, ping
+    /// warning, a controls hint that hides itself, a highlight flash, the spawn marker, kill feed,
+    /// the health-pack and grenade slots and the scores button; beside it the quit prompt that the
+    /// back key opens.
     /// </summary>
     private static GameObject BuildHud(GameObject canvas, GameObject input)
     {
@@ -161,12 +171,25 @@ public static class ArenaScene
         Transform h = hud.transform;
         SceneKit.Set(ui, "gameplayUI", hud);
         Transform countdown = SceneKit.Obj("Countdown", h).transform;
-        SceneKit.Set(ui, "countdownText", SceneKit.Label(countdown, "CountdownText"));
+        Text countdownText = SceneKit.Label(countdown, "CountdownText");
+        SceneKit.Set(ui, "countdownText", countdownText);
+        SinColor pulse = countdownText.gameObject.AddComponent<SinColor>();
+        SceneKit.Set(pulse, "colorA", Color.white);
+        SceneKit.Set(pulse, "colorB", new Color(1f, 0.8f, 0.2f, 1f));
+        SceneKit.Set(pulse, "speed", 4f);
         SceneKit.Set(ui, "countdownFill", SceneKit.Child<Image>(countdown, "CountdownFill"));
         GameObject scores = SceneKit.Obj("ScoresList", h, false);
         SceneKit.Set(ui, "playerListText", SceneKit.Label(scores.transform, "PlayerListText"));
         SceneKit.Set(ui, "playersLeftText", SceneKit.Label(h, "PlayersLeftText"));
         SceneKit.Set(ui, "pingWarning", SceneKit.Obj("PingWarning", h, false));
+        SceneKit.Set(SceneKit.Child<Image>(h, "ControlsHint").gameObject.AddComponent<HideAfter>(), "after", 3f);
+        SceneKit.Child<Image>(h, "HighlightFlash").gameObject.AddComponent<HighlightFlash>();
+        SpawnMarker marker = SceneKit.Child<SpawnMarker>(h, "SpawnMarker");
+        SceneKit.Set(marker, "mainImage", SceneKit.Child<Image>(marker.transform, "MainImage"));
+        Image dark = SceneKit.Child<Image>(marker.transform, "DarkImage");
+        dark.color = new Color(0f, 0f, 0f, 0.5f);
+        SceneKit.Set(marker, "darkImage", dark);
+        SceneKit.Set(marker, "nameText", SceneKit.Label(marker.transform, "NameText"));
 
         MessageQueue feed = SceneKit.Child<MessageQueue>(h, "KillFeed");
         Animator feedAnimator = feed.gameObject.AddComponent<Animator>();

@@ -4,9 +4,9 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The project's prefab assets as blank placeholders: heads, bodies, clothing and armor with their
-/// parts, guns with attachment points, attachments, the ragdoll, the pickup indicator and the
-/// Photon prefabs (registered under their resource names). WireFactory fills PrefabFactory's lists
-/// with them, as its inspector would.
+/// parts, guns with attachment points, attachments, the ragdoll, the hologram enemy's effects, the
+/// pickup indicator and the Photon prefabs (registered under their resource names). WireFactory
+/// fills PrefabFactory's lists with them, as its inspector would.
 /// </summary>
 public static class Prefabs
 {
@@ -71,7 +71,7 @@ public static class Prefabs
 
     private static List<PrefabFactory.PrefabEntry> headEntries, clothingEntries, weaponEntries, attachmentEntries;
     private static Body maleBody, femaleBody;
-    private static GameObject ragdoll;
+    private static GameObject ragdoll, hologramSpawn, hologramDie;
     private static AmmoPickupUI pickupUI;
     private static PrefabFactory.OrganizedEntries organized;
 
@@ -96,6 +96,7 @@ public static class Prefabs
         BuildClothing();
         BuildGuns();
         ragdoll = BuildRagdoll();
+        BuildHologramEffects();
         pickupUI = BuildPickupUI();
 
         BuildPlayer("Player", false);
@@ -474,6 +475,30 @@ public static class Prefabs
         torso.AddComponent<BoxCollider>();
         torso.AddComponent<RagdollSplashTrigger>();
         return go;
+    }
+
+    /// <summary>
+    /// The hologram enemy's effects: a beam that rises and removes itself, and a burst.
+    /// </summary>
+    private static void BuildHologramEffects()
+    {
+        hologramSpawn = SceneKit.Prefab("HologramSpawnEffect");
+        hologramSpawn.AddComponent<ParticleSystem>();
+        SpawnEffect rise = hologramSpawn.AddComponent<SpawnEffect>();
+        SceneKit.Set(rise, "ttl", 1f);
+        SceneKit.Set(rise, "velocity", new Vector3(0f, 2f, 0f));
+        hologramDie = SceneKit.Prefab("HologramDieEffect");
+        hologramDie.AddComponent<ParticleSystem>();
+        hologramDie.AddComponent<DestroyAfter>();
+    }
+
+    /// <summary>
+    /// Sets a HologramEnemy's effect prefabs, as its inspector would.
+    /// </summary>
+    public static void WireHologram(HologramEnemy enemy)
+    {
+        SceneKit.Set(enemy, "spawnEffect", hologramSpawn);
+        SceneKit.Set(enemy, "dieEffect", hologramDie);
     }
 
     private static AmmoPickupUI BuildPickupUI()

@@ -184,67 +184,35 @@ public class HudTests
     [Fact]
     public void WorldPiecesActWhenEnabledUpdatedOrTriggered()
     {
-        MatchRun.Play(GameType.SOLO, 1f);
-        GameObject go = SceneKit.Obj("Pieces", null, false);
-        SpawnMarker marker = go.AddComponent<SpawnMarker>();
-        Image main = SceneKit.Child<Image>(go.transform, "Main");
-        Image dark = SceneKit.Child<Image>(go.transform, "Dark");
-        dark.color = new Color(0f, 0f, 0f, 0.5f);
-        SceneKit.Set(marker, "mainImage", main);
-        SceneKit.Set(marker, "darkImage", dark);
-        SceneKit.Set(marker, "nameText", SceneKit.Label(go.transform, "Name"));
-        SinColor sin = SceneKit.Child<Image>(go.transform, "Pulse").gameObject.AddComponent<SinColor>();
-        SceneKit.Set(sin, "speed", 3f);
-        sin.ChangeColors(new Color(0f, 0f, 0f, 1f), Color.white);
-        SceneKit.Set(go.AddComponent<HideAfter>(), "after", 0.5f);
-        go.SetActive(true);
-        marker.Colorize(Color.red, "Bob");
-        Assert.Equal(new Color(0.6f, 0f, 0f, 0.5f), dark.color);
-        Assert.Equal("Bob", TestHost.Text("Name"));
-        TestHost.Wait(0.1f);
-        Assert.Equal((Mathf.Sin(3f * Time.time) + 1f) * 0.5f, sin.GetComponent<Image>().color.r, 3);
-        TestHost.Wait(0.5f);
-        Assert.False(go.activeSelf);
+        MatchRun.Play(GameType.SOLO, 0.25f);
+        TestHost.Find<SpawnMarker>("SpawnMarker").Colorize(Color.red, "Bob");
+        Assert.Equal(new Color(0.6f, 0f, 0f, 0.5f), TestHost.Find<Image>("DarkImage").color);
+        Assert.Equal("Bob", TestHost.Text("NameText"));
+        Assert.Equal(1f - 0.8f * (Mathf.Sin(4f * Time.time) + 1f) * 0.5f, TestHost.Find<Text>("CountdownText").color.b, 3);
 
-        GameObject flash = SceneKit.Obj("Flash");
-        flash.AddComponent<HighlightFlash>();
-        TestHost.Wait(0.1f);
+        GameObject spawn = SceneKit.Find("HologramSpawnEffect(Clone)");
+        Assert.Equal(0.5f, spawn.transform.position.y, 1);
+        TestHost.Press("HologramEnemy", "HologramEnemy.Hit");
+        Assert.False(SceneKit.Find("HologramEnemy").activeSelf);
+        Assert.Equal(2, EngineHost.AllObjects().Count(o => o.name == "One shot audio"));
+        Assert.NotNull(SceneKit.Find("HologramDieEffect(Clone)"));
+
+        GameObject flash = SceneKit.Find("HighlightFlash");
         Assert.False(flash.activeSelf);
         flash.SetActive(true);
         TestHost.Wait(0.6f);
         Assert.False(flash.activeSelf);
-
-        GameObject spawn = SceneKit.Obj("SpawnEffect", null, false);
-        SpawnEffect effect = spawn.AddComponent<SpawnEffect>();
-        SceneKit.Set(effect, "ttl", 1f);
-        SceneKit.Set(effect, "velocity", Vector3.up);
-        spawn.SetActive(true);
-        TestHost.Wait(0.5f);
-        Assert.Equal(0.5f, spawn.transform.position.y, 1);
-        TestHost.Wait(0.6f);
+        TestHost.Wait(0.3f);
         Assert.True(spawn == null);
+        Assert.True(SceneKit.Find("ControlsHint").activeSelf);
+        TestHost.Wait(2f);
+        Assert.False(SceneKit.Find("ControlsHint").activeSelf);
 
-        GameObject water = SceneKit.Obj("Water");
-        water.layer = LayerMask.NameToLayer("Water");
-        Collider wet = water.AddComponent<BoxCollider>();
-        GameObject ragdoll = PrefabFactory.Instance().CreateRagdoll();
-        SceneKit.Find("Torso").SendMessage("OnTriggerEnter", wet);
-        ragdoll.SendMessage("OnTriggerEnter", wet);
-        Assert.Single(EngineHost.AllObjects(), o => o.name == "Water Splash(Clone)");
-
-        GameObject holo = SceneKit.Obj("Hologram", null, false);
-        HologramEnemy enemy = holo.AddComponent<HologramEnemy>();
-        SceneKit.Set(enemy, "spawnEffect", SceneKit.Obj("SpawnFx"));
-        SceneKit.Set(enemy, "dieEffect", SceneKit.Obj("DieFx"));
-        SceneKit.Set(enemy, "spawnSound", AudioClip.Create("Spawn", 44100, 1, 44100, false));
-        SceneKit.Set(enemy, "dieSound", AudioClip.Create("Die", 44100, 1, 44100, false));
-        holo.SetActive(true);
+        PrefabFactory.Instance().CreateRagdoll();
         TestHost.Wait(0.02f);
-        enemy.Hit();
-        Assert.False(holo.activeSelf);
-        Assert.Equal(2, EngineHost.AllObjects().Count(o => o.name == "One shot audio"));
-        Assert.NotNull(SceneKit.Find("SpawnFx(Clone)"));
-        Assert.NotNull(SceneKit.Find("DieFx(Clone)"));
+        TestHost.Press("Torso", "RagdollSplashTrigger.OnTriggerEnter", "Water");
+        TestHost.Press("Ragdoll(Clone)", "RagdollSplash.OnTriggerEnter", "Water");
+        Assert.Single(EngineHost.AllObjects(), o => o.name == "Water Splash(Clone)");
     }
 
     [Fact]
