@@ -173,12 +173,39 @@ public class HudTests
         TestHost.Press("SignInBG", "SignInBG.Dismiss");
         Assert.False(SceneKit.Find("SignInBG").activeSelf);
 
-        NetworkManagerWiz.Instance().AddFriend("pal1:Pal", f => { f.isOnline = true; f.version = NetworkManagerWiz.GameVersion; });
-        SceneKit.Find("GameLobbyMenu").SetActive(true);
+        NetworkManagerWiz.Instance().AddFriend("pal1:Pal", null);
+        Program.RemoteFriend("pal1", null);
+        Program.Run(new string[] { "click", "LobbyButton" });
         Assert.True(SceneKit.Find("GameInviteEntry(Clone)").transform.Find("InviteButton").gameObject.activeSelf);
         TestHost.Press("GameInviteEntry(Clone)", "GameInviteEntry.Invite");
         Assert.Equal("Pal", TestHost.Text("InviteSentNameText"));
         Assert.Contains("pal1", (System.Collections.Generic.List<string>)SceneKit.Get(LobbyManager.Instance(), "invitedFriendIds"));
+    }
+
+    private class Follower : ExitGames.Client.Photon.Chat.IChatClientListener
+    {
+        public string status;
+
+        public void OnStatusUpdate(string user, int status, bool gotMessage, object message)
+        {
+            this.status = (string)message;
+        }
+    }
+
+    [Fact]
+    public void AFriendFollowingThePlayerLearnsTheMatchJoined()
+    {
+        TestHost.Start();
+        Follower pal = new Follower();
+        var client = new ExitGames.Client.Photon.Chat.ChatClient(pal);
+        client.Connect(string.Empty, NetworkManagerWiz.GameVersion, new ExitGames.Client.Photon.Chat.AuthenticationValues("pal1"));
+        client.AddFriends(new string[] { PlayerPrefs.GetString("friendId") });
+        TestHost.Press("PlayButton", "MenuSwitchButton.OnClick");
+        client.Service();
+
+        NetworkManagerWiz.FriendStatus status = JsonUtility.FromJson<NetworkManagerWiz.FriendStatus>(pal.status);
+        Assert.Equal(PhotonNetwork.room.Name, status.roomName);
+        Assert.Equal(NetworkManagerWiz.GameVersion, status.version);
     }
 
     [Fact]

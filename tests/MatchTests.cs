@@ -25,7 +25,7 @@ public static class MatchRun
     public static MatchManager PlayWithRemote(string nickName, out PhotonPlayer remote)
     {
         MatchManager match = Play(GameType.SOLO, 6f);
-        Remote(nickName, out remote);
+        Program.RemoteJoin(nickName, out remote);
         TestHost.Wait(14f);
         return match;
     }
@@ -35,19 +35,6 @@ public static class MatchRun
     public static List<AIPlayer> Bots()
     {
         return MatchManager.Instance().NetworkedPlayers().OfType<AIPlayer>().ToList();
-    }
-
-    /// <summary>
-    /// A remote human as the server announces it, with the player object its client creates.
-    /// </summary>
-    public static NetworkedPlayer Remote(string nickName, out PhotonPlayer remote)
-    {
-        remote = PhotonNetwork.AddSimulatedPlayer(nickName);
-        NetworkedPlayer np = PhotonNetwork.InstantiateAs(remote, "Prefabs/Player", Vector3.zero, Quaternion.identity, null).GetComponent<NetworkedPlayer>();
-        // Its client lists itself, as every client's MatchManager does when it starts.
-        Rpc("UpdateMatchScoreboard", 0, remote, -1, 0, 0, 0);
-        TestHost.Wait(0.1f);
-        return np;
     }
 
     public static void Rpc(string method, params object[] args)
@@ -88,7 +75,7 @@ public class MatchTests
         TestHost.Start();
         TestHost.Press("PlayButton", "MenuSwitchButton.OnClick");
         PhotonPlayer remote;
-        MatchRun.Remote("Remote", out remote);
+        Program.RemoteJoin("Remote", out remote);
         Assert.Contains("Remote", Program.Show("JoinLeavePanel"));
         Assert.Equal("2", TestHost.Text("NumPlayersText"));
         Assert.Equal("14", TestHost.Text("NumBotsText"));
