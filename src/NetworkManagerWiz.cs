@@ -21,11 +21,6 @@ public class NetworkManagerWiz : MonoBehaviour, IChatClientListener {
 
 	private readonly List<FriendStatus> friends = new List<FriendStatus>();
 
-	/// <summary>
-	/// The local player's status as published to friends (JSON of a FriendStatus).
-	/// </summary>
-	private string publishedStatus = string.Empty;
-
 	private ChatClient chat;
 
 	/// <summary>
@@ -141,8 +136,8 @@ public class NetworkManagerWiz : MonoBehaviour, IChatClientListener {
 			status.playersLeft = MatchManager.PlayersLeft();
 			status.version = GameVersion;
 		}
-		publishedStatus = JsonUtility.ToJson(status);
-		chat.SetOnlineStatus(ChatUserStatus.Online, publishedStatus);
+		// Friends receive it as JSON of a FriendStatus.
+		chat.SetOnlineStatus(ChatUserStatus.Online, JsonUtility.ToJson(status));
 	}
 
 	/// <summary>
