@@ -421,6 +421,23 @@ public class NetworkedPlayer : Photon.PunBehaviour {
 			}
 			MatchManager.Instance().WaitForTeamToDie(team);
 		}
+		List<NetworkedPlayer> alive = MatchManager.Instance().NetworkedPlayers().FindAll(np => np != null && np.IsAlive());
+		if (alive.Exists(np => np.IsTeammate(myPlayer)) && alive.TrueForAll(np => np.IsTeammate(myPlayer))) {
+			MatchManager.Instance().StartCoroutine(EndWonMatch());
+		}
+	}
+
+	/// <summary>
+	/// The local team is the last one standing: as the team path does, it fills the results, with
+	/// rank 1, and ends the match.
+	/// </summary>
+	private static IEnumerator EndWonMatch() {
+		yield return new WaitForSeconds(1.0f);
+		UIManager.Instance().HideGameplayUI();
+		MatchManager match = MatchManager.Instance();
+		MenuMatchOverMP.Instance().Populate(1, match.gameType == GameType.SOLO ? match.TotalPlayers() : match.Totalteams());
+		yield return new WaitForSeconds(3.0f);
+		match.EndMatch();
 	}
 
 	/// <summary>

@@ -253,6 +253,24 @@ public class MatchTests
         Assert.True(SceneKit.Find("PictureButton").activeSelf);
     }
 
+    [Theory]
+    [InlineData(GameType.SOLO, "1/16")]
+    [InlineData(GameType.DUO, "1/8")]
+    public void J13_LastTeamStandingWinsAndEndsTheMatch(GameType type, string rank)
+    {
+        MatchManager match = MatchRun.Play(type);
+        foreach (AIPlayer foe in MatchRun.Bots().Where(b => !b.IsTeammate(MatchRun.Me)))
+        {
+            foe.Die(MatchRun.Me, NetworkedPlayer.DeathReport.GUN);
+        }
+        TestHost.Wait(1.1f);
+        Assert.False(SceneKit.Find("GameplayUI").activeSelf);
+        Assert.Equal(rank, TestHost.Text("RankValueText"));
+        TestHost.Wait(3);
+        Assert.True(match.GameHasEnded());
+        Assert.True(SceneKit.Find("MatchOverPanel").activeInHierarchy);
+    }
+
     [Fact]
     public void TheMatchEndsOnlyWhenTheLastTeammateDies()
     {
