@@ -4,16 +4,18 @@ using UnityEngine.UI;
 /// <summary>
 /// The match scene as its scene file holds it: the match manager, the map with its loot areas,
 /// water and hologram enemy, the camera rig, the HUD and the touch input. Players, bots and loot
-/// arrive through Photon.
+/// arrive through Photon. The tutorial scene is the same map with TutorialManager in place of
+/// MatchManager and three hologram enemies wired into it.
 /// </summary>
 public static class ArenaScene
 {
-    public static void Build()
+    public static void Build(bool tutorial)
     {
         GameObject wall = SceneKit.Obj("PlayAreaWall", null, false);
         wall.AddComponent<PlayAreaWall>();
 
-        Arena arena = BuildArena();
+        HologramEnemy[] holograms = new HologramEnemy[tutorial ? 3 : 1];
+        Arena arena = BuildArena(holograms);
         Camera camera = BuildCameraRig();
 
         GameObject canvas = SceneKit.Obj("GameplayCanvas", null, false);
@@ -21,9 +23,13 @@ public static class ArenaScene
         GameObject input = BuildInput(canvas);
         GameObject hud = BuildHud(canvas, input);
 
-        GameObject root = SceneKit.Obj("MatchManager", null, false);
+        GameObject root = SceneKit.Obj(tutorial ? "TutorialManager" : "MatchManager", null, false);
         root.AddComponent<PhotonView>();
-        MatchManager match = root.AddComponent<MatchManager>();
+        MatchManager match = tutorial ? root.AddComponent<TutorialManager>() : root.AddComponent<MatchManager>();
+        if (tutorial)
+        {
+            SceneKit.Set(match, "holograms", holograms);
+        }
         match.arena = arena;
         SceneKit.Set(match, "inputManager", input);
         SceneKit.Set(match, "gameplayCanvas", canvas);
@@ -48,9 +54,9 @@ public static class ArenaScene
     /// <summary>
     /// The map: its corners, the loot areas and a building whose roof hides while the followed
     /// player is inside, walls the editor groups, the safe-area ring, a pond ragdolls splash in
-    /// and a hologram enemy that appears with its effect and sound.
+    /// and the hologram enemies that appear with their effect and sound, in a row.
     /// </summary>
-    private static Arena BuildArena()
+    private static Arena BuildArena(HologramEnemy[] holograms)
     {
         GameObject root = SceneKit.Obj("Arena", null, false);
         Arena arena = root.AddComponent<Arena>();
@@ -86,11 +92,14 @@ public static class ArenaScene
         SceneKit.Child<LineRenderer>(ring.transform, "Line").sharedMaterial = new Material(Shader.Find("Standard"));
 
         Box(root.transform, "Water", new Vector3(0f, -0.5f, -42f), new Vector3(30f, 1f, 12f), "Water").isTrigger = true;
-        HologramEnemy hologram = SceneKit.Child<HologramEnemy>(root.transform, "HologramEnemy");
-        hologram.transform.localPosition = new Vector3(0f, 0f, 10f);
-        Prefabs.WireHologram(hologram);
-        SceneKit.Set(hologram, "spawnSound", AudioClip.Create("HologramSpawn", 22050, 1, 44100, false));
-        SceneKit.Set(hologram, "dieSound", AudioClip.Create("HologramDie", 22050, 1, 44100, false));
+        for (int i = 0; i < holograms.Length; i++)
+        {
+            HologramEnemy hologram = holograms[i] = SceneKit.Child<HologramEnemy>(root.transform, "HologramEnemy");
+            hologram.transform.localPosition = new Vector3(i * 10f, 0f, 10f);
+            Prefabs.WireHologram(hologram);
+            SceneKit.Set(hologram, "spawnSound", AudioClip.Create("HologramSpawn", 22050, 1, 44100, false));
+            SceneKit.Set(hologram, "dieSound", AudioClip.Create("HologramDie", 22050, 1, 44100, false));
+        }
         return arena;
     }
 

@@ -9,7 +9,8 @@ public static class Boot
     {
         Prefabs.Build();
         EngineHost.RegisterScene("Menu", MenuScene.Build);
-        EngineHost.RegisterScene("Arena", ArenaScene.Build);
+        EngineHost.RegisterScene("Arena", () => ArenaScene.Build(false));
+        EngineHost.RegisterScene("Tutorial", () => ArenaScene.Build(true));
         EngineHost.RegisterScene("Empty", () => { });
         Application.LoadLevel("Menu");
         Program.Frames(1f);

@@ -25,7 +25,7 @@ public static class MenuScene
         Single<WizTimer>();
         Single<MissionsManager>();
         Single<TrophiesManager>();
-        Single<NetworkManagerWiz>();
+        NetworkManagerWiz network = Single<NetworkManagerWiz>();
         LobbyManager lobby = Single<LobbyManager>();
         ServerSideSettings server = Single<ServerSideSettings>();
         Purchaser store = BuildStore();
@@ -64,6 +64,7 @@ public static class MenuScene
         Wire(prize, "lootBox", lootBox);
 
         MenuStart start = BuildStart(canvas, game, server, lobby, promo, matchmaking);
+        BuildTutorialPrompt((GameObject)SceneKit.Get(start, "tutorialPrompt"), network);
         SettingsMenu settings = BuildSettings(canvas, game, start);
         Transform friendsPanel;
         Menu friends = BuildMenu<Menu>(canvas, "MenuFriends", MenuType.FRIENDS, "FriendsPanel", out friendsPanel);
@@ -314,9 +315,9 @@ public static class MenuScene
         Switch(p, "SettingsButton", MenuType.SETTINGS);
         Switch(p, "PlayButton", MenuType.MP_JOIN).GetComponent<Button>().onClick.AddListener(() => MenusManager.Instance().OpenMatchmakingMenu());
         Obj(p, "QuitBack").AddComponent<QuitBack>();
-        Btn(p, "SolosButton", () => GameController.SelectedGameType = GameType.SOLO).gameObject.AddComponent<SolosButton>();
-        Btn(p, "DuosButton", () => GameController.SelectedGameType = GameType.DUO);
-        Btn(p, "SquadsButton", () => GameController.SelectedGameType = GameType.SQUAD);
+        Btn(p, "SolosButton", () => game.SelectGameType((int)GameType.SOLO)).gameObject.AddComponent<SolosButton>();
+        Btn(p, "DuosButton", () => game.SelectGameType((int)GameType.DUO));
+        Btn(p, "SquadsButton", () => game.SelectGameType((int)GameType.SQUAD));
         GameObject signIn = Obj(p, "SignInBG");
         signIn.AddComponent<SignInBG>();
         Btn(signIn.transform, "SignInButton").gameObject.AddComponent<SignInButton>();
@@ -335,6 +336,16 @@ public static class MenuScene
         Parts(entry, entry.transform, true, "inviteButton");
         Labels(invites, Part(invites, "inviteSentNotice", invites.transform, false).transform, "inviteSentNameText");
         return start;
+    }
+
+    /// <summary>
+    /// The first-run prompt: the tutorial button (it also hides the prompt) and the close button.
+    /// </summary>
+    private static void BuildTutorialPrompt(GameObject prompt, NetworkManagerWiz network)
+    {
+        Button tutorial = Btn(prompt.transform, "TutorialButton", network.JoinTutorial);
+        tutorial.onClick.AddListener(() => prompt.SetActive(false));
+        Btn(prompt.transform, "CloseButton", () => prompt.SetActive(false));
     }
 
     /// <summary>

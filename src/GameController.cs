@@ -72,6 +72,14 @@ public class GameController : MonoBehaviour
         set { _selectedGameType = value; }
     }
 
+    /// <summary>
+    /// The game-type buttons' click: the type as the int the inspector passes.
+    /// </summary>
+    public void SelectGameType(int gameType)
+    {
+        SelectedGameType = (GameType)gameType;
+    }
+
     [SerializeField] GameObject cloudPrompt;
     [SerializeField] GameObject cloudMessage;
     [SerializeField] Text cloudPromptText;

@@ -107,6 +107,16 @@ public class NetworkManagerWiz : MonoBehaviour, IChatClientListener {
 	}
 
 	/// <summary>
+	/// The tutorial is played alone in a private offline room, in its own scene: loaded after the
+	/// arena the join asks for, it is the scene that stays.
+	/// </summary>
+	public void JoinTutorial() {
+		EnterOfflineMode(false);
+		JoinRandomGame(true, MatchmakingMode.FillRoom);
+		Application.LoadLevel("Tutorial");
+	}
+
+	/// <summary>
 	/// An empty name joins a random game. A friend game is played as a party of two (the inviter
 	/// and the invited), kept in one team.
 	/// </summary>

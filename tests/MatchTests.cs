@@ -5,14 +5,14 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// A match as a player starts it: the play button on the start menu, then the wait.
+/// A match as a player starts it: the game-type and play buttons on the start menu, then the wait.
 /// </summary>
 public static class MatchRun
 {
     public static MatchManager Play(GameType type = GameType.SOLO, float wait = 20f)
     {
         TestHost.Start();
-        GameController.SelectedGameType = type;
+        Program.Run(new string[] { "click", new string[] { "SolosButton", "DuosButton", "SquadsButton" }[(int)type] });
         TestHost.Press("PlayButton", "MenuSwitchButton.OnClick");
         GameController.SelectedGameType = GameType.SOLO;
         TestHost.Wait(wait);

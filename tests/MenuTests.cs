@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The menu jobs (J1-J4, J9-J12) played through the example's menu scene, then the rules they rest on.
+/// The menu jobs (J1-J4, J9-J12, J26) played through the example's menu scene, then the rules they rest on.
 /// </summary>
 public class MenuTests
 {
@@ -102,6 +102,28 @@ public class MenuTests
         });
         TestHost.Press("MenuStart", "MenuStart.DoStartStuff");
         Assert.Equal(shown, Active("TutorialPrompt"));
+    }
+
+    [Fact]
+    public void J26_PromptedTutorialEndsWhenItsHologramsAreHitAndCountsNoMatch()
+    {
+        TestHost.Start();
+        TestHost.Press("MenuStart", "MenuStart.DoStartStuff");
+        Program.Run(new string[] { "click", "TutorialButton" });
+        TestHost.Wait(1f);
+        Assert.True(MatchManager.Instance() is TutorialManager && MatchManager.Instance().MatchStarted());
+        for (int i = 1; i <= 3; i++)
+        {
+            TestHost.Press("HologramEnemy#" + i, "HologramEnemy.Hit");
+        }
+        TestHost.Wait(1f);
+        Assert.True(Active("StartPanel"));
+        Assert.False(Active("MatchOverPanel"));
+        Assert.True(GameController.HasDoneTutorial());
+        Assert.Equal(0, GameController.matchesRun);
+        TestHost.Restart();
+        TestHost.Press("MenuStart", "MenuStart.DoStartStuff");
+        Assert.False(Active("TutorialPrompt"));
     }
 
     [Fact]
