@@ -27,6 +27,10 @@ public class NetworkManagerWiz : MonoBehaviour, IChatClientListener {
 	/// A join asked for while the online connection was still being made.
 	/// </summary>
 	private System.Action pendingJoin;
+	/// <summary>
+	/// The scene the next joined room loads.
+	/// </summary>
+	private string matchScene = "Arena";
 
 	/// <summary>
 	/// What a friend's client publishes: whether it is online, in a game lobby or in a match, and
@@ -107,13 +111,12 @@ public class NetworkManagerWiz : MonoBehaviour, IChatClientListener {
 	}
 
 	/// <summary>
-	/// The tutorial is played alone in a private offline room, in its own scene: loaded after the
-	/// arena the join asks for, it is the scene that stays.
+	/// The tutorial is played alone in a private offline room, in its own scene.
 	/// </summary>
 	public void JoinTutorial() {
 		EnterOfflineMode(false);
+		matchScene = "Tutorial";
 		JoinRandomGame(true, MatchmakingMode.FillRoom);
-		Application.LoadLevel("Tutorial");
 	}
 
 	/// <summary>
@@ -280,7 +283,8 @@ public class NetworkManagerWiz : MonoBehaviour, IChatClientListener {
 			PhotonNetwork.room.SetCustomProperties(RoomProperties());
 		}
 		UpdateStatus(null);
-		Application.LoadLevel("Arena");
+		Application.LoadLevel(matchScene);
+		matchScene = "Arena";
 	}
 	#endregion
 }
