@@ -1,15 +1,13 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
 /// The game lobby friends are invited to. A lobby id is 32 lowercase hex digits; the id is kept in
-/// the prefs so the lobby can be rejoined after a restart. Invites are recorded here.
+/// the prefs so the lobby can be rejoined after a restart.
 /// </summary>
 public class LobbyManager : MonoBehaviour {
 	private static LobbyManager instance;
 
 	private string lobbyId = string.Empty;
-	private readonly List<string> invitedFriendIds = new List<string>();
 
 	public static LobbyManager Instance() {
 		return instance;
@@ -18,6 +16,10 @@ public class LobbyManager : MonoBehaviour {
 	private void Awake() {
 		DontDestroyOnLoad(gameObject);
 		instance = this;
+	}
+
+	public string LobbyId() {
+		return lobbyId;
 	}
 
 	public bool IsValidGameLobbyId(string id) {
@@ -33,17 +35,14 @@ public class LobbyManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Opens a lobby on the first invite and records the friend as invited to it.
+	/// Opens a lobby on the first invite and republishes the player's status with it.
 	/// </summary>
 	public void InviteFriend(string friendId) {
 		if (!IsValidGameLobbyId(lobbyId)) {
 			lobbyId = System.Guid.NewGuid().ToString("N");
 			PlayerPrefs.SetString("lobbyId", lobbyId);
-			invitedFriendIds.Clear();
 		}
-		if (!invitedFriendIds.Contains(friendId)) {
-			invitedFriendIds.Add(friendId);
-		}
+		NetworkManagerWiz.Instance().UpdateStatus(null);
 	}
 
 	/// <summary>
@@ -53,7 +52,6 @@ public class LobbyManager : MonoBehaviour {
 		string storedId = PlayerPrefs.GetString("lobbyId", string.Empty);
 		if (lobbyId != storedId && IsValidGameLobbyId(storedId)) {
 			lobbyId = storedId;
-			invitedFriendIds.Clear();
 		}
 	}
 }

@@ -59,10 +59,16 @@ public class NetworkManagerWiz : MonoBehaviour, IChatClientListener {
 		return instance;
 	}
 
+	/// <summary>
+	/// The friends kept in the prefs are read back.
+	/// </summary>
 	private void Awake() {
 		DontDestroyOnLoad(gameObject);
 		instance = this;
 		EnterOfflineMode(false);
+		foreach (string friend in JsonUtility.FromJson<GameController.DBRestoreResponse.i.StringSet>("{\"SS\":" + PlayerPrefs.GetString("friendsList", "[]") + "}").SS) {
+			AddFriend(friend, null);
+		}
 	}
 
 	/// <summary>
@@ -132,6 +138,7 @@ public class NetworkManagerWiz : MonoBehaviour, IChatClientListener {
 			status.displayName = PlayerPrefs.GetString("playerName");
 			status.friendId = PlayerPrefs.GetString("friendId");
 			status.isOnline = !IsInOfflineMode();
+			status.lobbyId = LobbyManager.Instance().LobbyId();
 			status.roomName = PhotonNetwork.room != null ? PhotonNetwork.room.Name : string.Empty;
 			status.playersLeft = MatchManager.PlayersLeft();
 			status.version = GameVersion;
@@ -168,8 +175,8 @@ public class NetworkManagerWiz : MonoBehaviour, IChatClientListener {
 	}
 
 	/// <summary>
-	/// Adds a marshalled friend (a known id gets the new name); onAdded, when given, receives the
-	/// entry. A plain id is a friend shown under that id.
+	/// Adds a marshalled friend (a known id gets the new name) and keeps the friends in the prefs;
+	/// onAdded, when given, receives the entry. A plain id is a friend shown under that id.
 	/// </summary>
 	public void AddFriend(string marshalledFriendInfo, System.Action<FriendStatus> onAdded) {
 		int split = marshalledFriendInfo.IndexOf(':');
@@ -185,6 +192,7 @@ public class NetworkManagerWiz : MonoBehaviour, IChatClientListener {
 			friends.Add(friend);
 		}
 		friend.displayName = displayName;
+		PlayerPrefs.SetString("friendsList", FriendsListMarshalled());
 		if (onAdded != null) {
 			onAdded(friend);
 		}

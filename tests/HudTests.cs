@@ -179,7 +179,6 @@ public class HudTests
         Assert.True(SceneKit.Find("GameInviteEntry(Clone)").transform.Find("InviteButton").gameObject.activeSelf);
         TestHost.Press("GameInviteEntry(Clone)", "GameInviteEntry.Invite");
         Assert.Equal("Pal", TestHost.Text("InviteSentNameText"));
-        Assert.Contains("pal1", (System.Collections.Generic.List<string>)SceneKit.Get(LobbyManager.Instance(), "invitedFriendIds"));
     }
 
     private class Follower : ExitGames.Client.Photon.Chat.IChatClientListener
@@ -193,13 +192,16 @@ public class HudTests
     }
 
     [Fact]
-    public void AFriendFollowingThePlayerLearnsTheMatchJoined()
+    public void AFriendFollowingThePlayerLearnsTheLobbyAndTheMatchJoined()
     {
         TestHost.Start();
         Follower pal = new Follower();
         var client = new ExitGames.Client.Photon.Chat.ChatClient(pal);
         client.Connect(string.Empty, NetworkManagerWiz.GameVersion, new ExitGames.Client.Photon.Chat.AuthenticationValues("pal1"));
         client.AddFriends(new string[] { PlayerPrefs.GetString("friendId") });
+        TestHost.Press("LobbyManager", "LobbyManager.InviteFriend", "pal1");
+        client.Service();
+        Assert.Contains(PlayerPrefs.GetString("lobbyId"), pal.status);
         TestHost.Press("PlayButton", "MenuSwitchButton.OnClick");
         client.Service();
 

@@ -122,6 +122,8 @@ public class ProfileTests
             Assert.False(PhotonNetwork.inRoom);
             Assert.Single(NetworkManagerWiz.Instance().Friends());
         }, "DEEP_LINK_URL", "https://game.example/join?friendId=c0ffee&displayName=Ann+B&lobbyId=" + lobby);
+        TestHost.Restart();
+        Assert.Contains(NetworkManagerWiz.Instance().Friends(), f => f.friendId == "c0ffee" && f.displayName == "Ann B");
     }
 
     [Theory]
