@@ -96,7 +96,7 @@ public static class Program
                 EngineHost.RunFrame(FrameTime);
                 return null;
             case "show":
-                return Show(words[1]);
+                return Show(string.Join(" ", words, 1, words.Length - 1));
             case "prefs":
                 PlayerPrefs.Save();
                 string path = Environment.GetEnvironmentVariable("UNITY_PLAYERPREFS_FILE");
@@ -269,6 +269,11 @@ public static class Program
         {
             return Enum.Parse(type, arg);
         }
+        if (type == typeof(Vector3))
+        {
+            float[] xyz = Array.ConvertAll(arg.Split(','), Number);
+            return new Vector3(xyz[0], xyz[1], xyz[2]);
+        }
         if (type == typeof(string))
         {
             return arg == "\"\"" ? string.Empty : arg;
@@ -319,7 +324,7 @@ public static class Program
         {
             if (source.isPlaying)
             {
-                output += string.Format("\n  {0}: plays {1}", source.name, source.clip != null ? source.clip.name : "one-shots");
+                output += string.Format("\n  {0}: plays {1}", source.name, source.clip != null ? source.clip.name : "one-shots at " + source.oneShotVolume.ToString("0.##", CultureInfo.InvariantCulture));
             }
         }
         return output;

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -33,13 +34,23 @@ public class Arena : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Starts the wind and brings the local player into the match at a random spot.
+	/// Starts the wind once the menu music has faded and brings the local player into the match at
+	/// a random spot.
 	/// </summary>
 	public void Initialize() {
-		SoundManager.PlayWindLoop();
+		StartCoroutine(StartWindAfterFade());
 		Vector2 normalized;
 		Vector3 start = NormalizedPositionToWalkablePosition(new Vector2(Random.value, Random.value), out normalized, true);
 		PhotonNetwork.Instantiate("Prefabs/Player", start, Quaternion.identity, 0, null);
+	}
+
+	/// <summary>
+	/// The menus closed with the match start fade the menu music out (0.3 at 1 a second), and
+	/// starting the wind cancels that fade.
+	/// </summary>
+	private IEnumerator StartWindAfterFade() {
+		yield return new WaitForSeconds(0.3f);
+		SoundManager.PlayWindLoop();
 	}
 
 	/// <summary>

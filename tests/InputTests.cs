@@ -34,5 +34,14 @@ public class InputTests
         Assert.False(SceneKit.Find("RightOrigin").activeSelf);
         Assert.Equal(60f / 1080f, InputManager2.Fire().y, 4);
         Assert.Equal(Vector2.zero, InputManager2.Fire());
+
+        // The score list switches input off while finger 0 still drags; the finger is freed.
+        TestHost.Press("ScoresButton", "ScoresButton.OnPressed");
+        Touch("end", 0, 672, 540);
+        TestHost.Press("ScoresButton", "ScoresButton.OnPressed");
+        Assert.False(SceneKit.Find("LeftThumb").activeSelf);
+        Touch("start", 2, 480, 540);
+        Touch("move", 2, 480, 600);
+        Assert.True(InputManager.MoveInput().y > 1f);
     }
 }

@@ -30,9 +30,13 @@ public class MatchSoundTests
         Assert.True(music.isPlaying);
         Assert.Equal("MenuMusic", music.clip.name);
         TestHost.Press("PlayButton", "MenuSwitchButton.OnClick");
-        TestHost.Wait(0.5f);
+        TestHost.Wait(0.2f);
+        Assert.True(music.isPlaying && music.volume < 0.3f);
+        Assert.Equal("MenuMusic", music.clip.name);
+        TestHost.Wait(0.3f);
         Assert.True(music.isPlaying);
         Assert.Equal("Wind", music.clip.name);
+        Assert.Equal(0.3f, music.volume);
         SoundManager.StopMenuMusic();
         TestHost.Wait(0.2f);
         Assert.True(music.isPlaying && music.volume < 0.3f);
@@ -46,9 +50,12 @@ public class MatchSoundTests
     {
         MatchRun.Play(GameType.SOLO, 1f);
         SoundManager.StopSound2D();
-        SoundManager.PlaySoundAt(GameSound.Gameplay_Water_Splash, FollowPlayer.Instance().transform.position + new Vector3(5f, 9f, 0f));
-        Assert.True(Source("audioSource2D").isPlaying);
+        Vector3 followed = FollowPlayer.Instance().transform.position;
+        SoundManager.PlaySoundAt(GameSound.Gameplay_Water_Splash, followed + new Vector3(5f, 9f, 0f));
+        Assert.Contains("AudioSource2D: plays one-shots at 1", Program.Show("SoundManager"));
         Assert.Null(SceneKit.Find("One shot audio"));
+        SoundManager.PlaySoundAt(GameSound.Gameplay_Water_Splash, followed + new Vector3(25f, 0f, 0f));
+        Assert.Contains("AudioSource2D: plays one-shots at 0.5", Program.Show("SoundManager"));
     }
 
     [Theory]

@@ -202,6 +202,16 @@ public class MatchTests
     }
 
     [Fact]
+    public void J20_PlayerPutOffTheMapDiesOutOfBounds()
+    {
+        MatchManager match = MatchRun.Play();
+        Program.Run("press Player(Clone) Transform.set_position 500,0,0".Split(' '));
+        TestHost.Wait(0.1f);
+        Assert.Equal("> " + PhotonNetwork.player.NickName, TestHost.Text("KillFeedText"));
+        Assert.DoesNotContain(match.ScoresList(), e => e.aiPhotonViewId < 0);
+    }
+
+    [Fact]
     public void ScoreboardOrdersByKillsThenDeathsThenBotIdThenName()
     {
         PhotonPlayer remote;

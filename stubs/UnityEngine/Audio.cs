@@ -38,6 +38,9 @@ namespace UnityEngine
             set { vol = value < 0f ? 0f : (value > 1f ? 1f : value); }
         }
 
+        /// <summary>The volume of the last one-shot played, for the host to show; not in Unity.</summary>
+        public float oneShotVolume { get; private set; }
+
         public bool isPlaying
         {
             get { return Time.time < playEnds || Time.time < oneShotEnds; }
@@ -51,7 +54,9 @@ namespace UnityEngine
         /// <summary>Plays the clip once over whatever plays; loop does not apply.</summary>
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
-            if (clip != null) oneShotEnds = System.Math.Max(oneShotEnds, Time.time + clip.length);
+            if (clip == null) return;
+            oneShotEnds = System.Math.Max(oneShotEnds, Time.time + clip.length);
+            oneShotVolume = volumeScale;
         }
 
         public void Stop()
