@@ -151,8 +151,16 @@ public class MatchManager : Photon.PunBehaviour {
 				}
 			}
 		} while (anyAlive);
+		yield return EndWithResults(Instance().RemainingTeams() + 1, Instance().Totalteams());
+	}
+
+	/// <summary>
+	/// The match is over for the local team: the gameplay HUD hides, the results fill with its rank,
+	/// and the match ends a little later.
+	/// </summary>
+	public IEnumerator EndWithResults(int rank, int outOf) {
 		UIManager.Instance().HideGameplayUI();
-		MenuMatchOverMP.Instance().Populate(Instance().RemainingTeams() + 1, Instance().Totalteams());
+		MenuMatchOverMP.Instance().Populate(rank, outOf);
 		yield return new WaitForSeconds(3.0f);
 		EndMatch();
 	}

@@ -428,16 +428,12 @@ public class NetworkedPlayer : Photon.PunBehaviour {
 	}
 
 	/// <summary>
-	/// The local team is the last one standing: as the team path does, it fills the results, with
-	/// rank 1, and ends the match.
+	/// The local team is the last one standing: after the team path's wait, its match ends with rank 1.
 	/// </summary>
 	private static IEnumerator EndWonMatch() {
 		yield return new WaitForSeconds(1.0f);
-		UIManager.Instance().HideGameplayUI();
 		MatchManager match = MatchManager.Instance();
-		MenuMatchOverMP.Instance().Populate(1, match.gameType == GameType.SOLO ? match.TotalPlayers() : match.Totalteams());
-		yield return new WaitForSeconds(3.0f);
-		match.EndMatch();
+		yield return match.EndWithResults(1, match.gameType == GameType.SOLO ? match.TotalPlayers() : match.Totalteams());
 	}
 
 	/// <summary>
