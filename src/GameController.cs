@@ -281,8 +281,8 @@ public class GameController : MonoBehaviour
             "\"armorLevel\" : {{ \"N\": \"{3}\" }}," +
             "\"coinMultLevel\" : {{ \"N\": \"{4}\" }}," +
             "\"speedLevel\" : {{ \"N\": \"{5}\" }}," +
-            "\"userName\" : {{ \"S\": \"{6}\" }}," +
-            "\"displayName\" : {{ \"S\": \"{12}\" }}," +
+            "\"userName\" : {6}," +
+            "\"displayName\" : {12}," +
             "\"coins\" : {{ \"N\": \"{7}\" }}," +
             "\"gems\" : {{ \"N\": \"{8}\" }}," +
             "\"xp\" : {{ \"N\": \"{9}\" }}," +
@@ -291,9 +291,9 @@ public class GameController : MonoBehaviour
             "}}," +
             "\"TableName\": \"GunsRoyale\"}}",
             string.Format("{0}:{1}", userIdPrefix, googlePlayUserId), unlockedIdsMarshalled,
-            ammoLevel, armorLevel, coinMultLevel, speedLevel, playerName,
+            ammoLevel, armorLevel, coinMultLevel, speedLevel, JsonUtility.ToJson(new DBRestoreResponse.i.String { S = playerName }),
             numCoins, numGems, PlayerPrefs.GetInt("highScore", 0), PlayerPrefs.GetInt("trophyUnlocked", 0),
-            PlayerPrefs.GetString("friendId"), storedPlayerName, friendsListMarshalled);
+            PlayerPrefs.GetString("friendId"), JsonUtility.ToJson(new DBRestoreResponse.i.String { S = storedPlayerName }), friendsListMarshalled);
 
         DynamoDBHTTP.Instance().SendWWWRequest(DBOperation.PUT, bodyStr, OnSaveStateStored);
     }

@@ -29,7 +29,7 @@ public class GrenadePickupComparisonButton : MonoBehaviour {
 	public void OnPress () {
 		// With a full grenade inventory the press only flashes the full indicator and plays an
 		// error sound.
-		if (!NetworkedPlayer.myPlayer.HasGrenadeSpace ()) {
+		if (NetworkedPlayer.myPlayer != null && !NetworkedPlayer.myPlayer.HasGrenadeSpace ()) {
 			SoundManager.PlaySound2D (GameSound.Menu_Error, 1.0f);
 			StartCoroutine (Flicker (this.fullAmmo));
 		} else {

@@ -202,7 +202,7 @@ public class HealthBar : PunBehaviour {
 			}
 		}
 
-		if(networkedPlayer.health <= 0.25f)
+		if(networkedPlayer.health / networkedPlayer.maxHealth <= 0.25f)
 		{
 			if(!blinking)
 			{

@@ -21,7 +21,7 @@ public class HealthPickupComparisonButton : MonoBehaviour {
 
 	public void OnPress ()
 	{
-		if(!NetworkedPlayer.myPlayer.HasHealthPackSpace())
+		if(NetworkedPlayer.myPlayer != null && !NetworkedPlayer.myPlayer.HasHealthPackSpace())
 		{
 			SoundManager.PlaySound2D(GameSound.Menu_Error, 1f);
 			StartCoroutine(Flicker(fullAmmo));

@@ -89,8 +89,10 @@ public class HealthSlot : MonoBehaviour {
 	public void UseHealth()
 	{
 		Debug.Log("[*&^%$#@!`] Ooooooops  you try to use healthpack?!");
-		AndroidJavaObject KiwiCall = new AndroidJavaClass("org.roid.sharp.ILBridge");
-		KiwiCall.CallStatic("mediaLoadInter");
+		using (AndroidJavaObject KiwiCall = new AndroidJavaClass("org.roid.sharp.ILBridge"))
+		{
+			KiwiCall.CallStatic("mediaLoadInter");
+		}
 		bool usedHealth = false;
 		
 		if(NetworkedPlayer.myPlayer != null)

@@ -242,7 +242,7 @@ public class MenuMatchOverMP : Menu
             killCountValueText.text = string.Format("{0}", kills.ToString());
             // Example: an uncommon shirt, a rare rifle and a common pistol give 20 + 30 + 0 = 50
             // out of 90. The shown value is ceil(55.6) = 56%.
-            gearValueText.text = string.Format("{0}%", Mathf.CeilToInt((float)gearScore / (float)gearScoreMax * 100f));
+            gearValueText.text = string.Format("{0}%", Mathf.CeilToInt((float)gearScore / (float)Mathf.Max(1, gearScoreMax) * 100f));
         }
 
         donePopulate = true;
@@ -540,8 +540,10 @@ public class MenuMatchOverMP : Menu
         // About 3 in 10 openings (Random.Range(0, 10) is 0..9) make this bridge call.
         if (Random.Range(0, 10) < 3)
         {
-            AndroidJavaClass bridgeClass = new AndroidJavaClass("org.roid.sharp.ILBridge");
-            bridgeClass.CallStatic("mediaLoadInter");
+            using (AndroidJavaClass bridgeClass = new AndroidJavaClass("org.roid.sharp.ILBridge"))
+            {
+                bridgeClass.CallStatic("mediaLoadInter");
+            }
         }
     }
 
@@ -694,8 +696,10 @@ public class MenuMatchOverMP : Menu
 
     public void FreeCoinsPressed()
     {
-        AndroidJavaClass bridgeClass = new AndroidJavaClass("org.roid.sharp.ILBridge");
-        bridgeClass.CallStatic("mediaLoadInter");
+        using (AndroidJavaClass bridgeClass = new AndroidJavaClass("org.roid.sharp.ILBridge"))
+        {
+            bridgeClass.CallStatic("mediaLoadInter");
+        }
 
         freeCoinsButton.SetActive(false);
         int timesReceived = PlayerPrefs.GetInt("numPrizesGiven", 0);
