@@ -524,6 +524,10 @@ public class MatchManager : Photon.PunBehaviour {
 			teams[i].occupancy = 0;
 			teams[i].parties.Clear();
 		}
+		for (int i = 0; i < extraTeams.Length; i++) {
+			extraTeams[i].occupancy = 0;
+			extraTeams[i].parties.Clear();
+		}
 		foreach (NetworkedPlayer np in networkedPlayers) {
 			if (np == null) {
 				continue;
@@ -534,15 +538,13 @@ public class MatchManager : Photon.PunBehaviour {
 			if (!np.HasTeam()) {
 				continue;
 			}
-			if (np is AIPlayer) {
-				// an ai can't belong to a party
-				continue;
-			}
+			// an ai can't belong to a party: it counts one toward its team
+			bool isAi = np is AIPlayer;
 			for (int i = 0; i < teams.Length; i++) {
 				if (teams[i].id == np.teamId) { // np belongs to this team
 					string partyId;
 					int partySize;
-					if (ParseCustomProperties(np.photonView.owner, out partyId, out partySize)) { // np belongs to a party
+					if (!isAi && ParseCustomProperties(np.photonView.owner, out partyId, out partySize)) { // np belongs to a party
 						if (teams[i].parties.Contains(partyId)) {
 							break;
 						} else {
@@ -560,7 +562,7 @@ public class MatchManager : Photon.PunBehaviour {
 				if (extraTeams[i].id == np.teamId) {
 					string partyId;
 					int partySize;
-					if (ParseCustomProperties(np.photonView.owner, out partyId, out partySize)) {
+					if (!isAi && ParseCustomProperties(np.photonView.owner, out partyId, out partySize)) {
 						if (extraTeams[i].parties.Contains(partyId)) {
 							break;
 						} else {
@@ -817,6 +819,9 @@ public class MatchManager : Photon.PunBehaviour {
 	[PunRPC]
 	protected void RegisterStartMatch(float timeToStart, float totalTime) {
 		registeredStartMatch = true;
+		if (startMatchJob != null) {
+			startMatchJob.Kill();
+		}
 		timeToStart -= PhotonNetwork.GetPing() / 1000.0f;
 		if (timeToStart >= 0) {
 			startMatchJob = new Job (StartMatch (timeToStart, totalTime));
@@ -1577,7 +1582,7 @@ public class MatchManager : Photon.PunBehaviour {
 			photonView.RPC("UpdateMatchScoreboard", PhotonTargets.All,
 				0, // op
 				newPlayer,
-				0,
+				-1,
 				0,
 				0,
 				0
@@ -1591,6 +1596,7 @@ public class MatchManager : Photon.PunBehaviour {
 		UpdateMatchScoreboard(1, player, -1, 0, 0, 0);
 
 		if (!PhotonNetwork.isMasterClient) {
+			UpdatePlayerCounts();
 			return;
 		}
 		photonView.RPC("UpdateMatchScoreboard", PhotonTargets.All,

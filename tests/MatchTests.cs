@@ -146,6 +146,19 @@ public class MatchTests
     }
 
     [Fact]
+    public void TeamsKeepTheirBotsWhenTheMasterSwitchesAwayAndBack()
+    {
+        MatchManager match = MatchRun.Play(GameType.DUO, 0.1f);
+        PhotonPlayer remote = PhotonNetwork.AddSimulatedPlayer("Remote");
+        TestHost.Wait(9f);
+        PhotonNetwork.SetMasterClient(remote);
+        TestHost.Wait(0.1f);
+        PhotonNetwork.SetMasterClient(PhotonNetwork.player);
+        TestHost.Wait(12f);
+        Assert.All(match.NetworkedPlayers().GroupBy(np => np.teamId), team => Assert.True(team.Count() <= 2));
+    }
+
+    [Fact]
     public void NearestEnemySkipsTeammatesAndTheDead_BotsHearOfHitsAndTargets()
     {
         MatchManager match = MatchRun.Play(GameType.DUO);
