@@ -261,7 +261,9 @@ public class HighScoreSnapshot : MonoBehaviour {
 
 	public void Share(ClothingPanelEntry e = null){
 		prizeEntry = e;
-		if(prizeEntry != null) prizeEntry.Unlock();
+		ShareSheet shareSheet = new ShareSheet();
+		shareSheet.AttachImage(snapshotTexture);
+		NPBinding.Sharing.ShowView(shareSheet, FinishedSharing);
 
 	}
 

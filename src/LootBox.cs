@@ -131,7 +131,7 @@ public class LootBox : MonoBehaviour
 		JoinGamePromptController.Instance().RestoreDisplayMode();
 		if (clothingLootVisual != null)
 			Destroy(clothingLootVisual);
-		transform.parent.gameObject.SetActive(false);
+		transform.parent.parent.gameObject.SetActive(false);
 	}
 
 	public void OpenLootBox()

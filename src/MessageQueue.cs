@@ -23,11 +23,15 @@ public class MessageQueue : MonoBehaviour {
     }
 
     Queue<Message> queue = new Queue<Message>();
+    // Set from the dequeue until the "Off" trigger: the animator still reports "MessageIdle" while
+    // it moves to the shown state.
+    bool showing;
 
     void Update() {
         // At most one message is dequeued per frame, and only from the idle state.
-        if (queue.Count > 0) {
+        if (queue.Count > 0 && !showing) {
             if (animator.GetCurrentAnimatorStateInfo(0).IsName("MessageIdle")) {
+                showing = true;
                 StartCoroutine(ShowMessage(queue.Dequeue()));
             }
         }
@@ -38,6 +42,7 @@ public class MessageQueue : MonoBehaviour {
         animator.SetTrigger("On");
         yield return new WaitForSeconds(message.duration);
         animator.SetTrigger("Off");
+        showing = false;
     }
 
     public void Enqueue(string messageText, float messageDuration) {

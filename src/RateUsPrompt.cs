@@ -33,9 +33,10 @@ public class RateUsPrompt : MonoBehaviour
 		link = appStoreLinkAnd;
 		if (gameLaunchesRateUs > 2 && (gameLaunchesRateUs + 1) % 5 == 0 && !PlayerPrefs.HasKey("DidRateUs"))
 		{
-			prompt.SetActive(false);
+			prompt.SetActive(true);
 		}
-		prompt.SetActive(false);
+		else
+			prompt.SetActive(false);
 	}
 
 	public void PressedYes()

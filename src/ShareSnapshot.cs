@@ -239,20 +239,21 @@ public class ShareSnapshot : MonoBehaviour {
     }
 
     /// <summary>
-    /// Remembers the prize entry so FinishedSharing can unlock it again.
+    /// Remembers the prize entry and opens the share sheet; FinishedSharing unlocks it once the
+    /// share completed.
     /// </summary>
     public void Share (ClothingPanelEntry e = null){
         prizeEntry = e;
-        if (prizeEntry != null) {
-            prizeEntry.Unlock();
-        }
+        ShareSheet shareSheet = new ShareSheet();
+        shareSheet.AttachImage(snapshotTexture);
+        NPBinding.Sharing.ShowView(shareSheet, FinishedSharing);
     }
 
     void FinishedSharing(eShareResult _result) {
         Debug.Log("Finished sharing\n");
         Debug.Log("Share Result = " + _result);
 
-        if (prizeEntry != null) {
+        if (_result == eShareResult.COMPLETED && prizeEntry != null) {
             prizeEntry.Unlock();
             ConfirmationWindow.Instance().Open(Localizer.String("gr_1"));
         }

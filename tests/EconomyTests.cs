@@ -94,6 +94,17 @@ public class EconomyTests
     }
 
     [Fact]
+    public void FinishedCrateOpensAgainThroughTheMenuController()
+    {
+        Start(null, ("numCoins", 100));
+        OpenCrate();
+        TestHost.Press("LootBox", "LootBox.FinishLootBox", "true");
+        TestHost.Wait(1f);
+        TestHost.Press("LootBoxMenuController", "LootBoxMenuController.Open", "0");
+        Assert.True(Active("LootBox"));
+    }
+
+    [Fact]
     public void PrizeCrateWithTooFewCoinsOnlyPlaysTheErrorSound()
     {
         Start(null, ("numCoins", 99));

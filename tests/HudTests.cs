@@ -91,6 +91,17 @@ public class HudTests
     }
 
     [Fact]
+    public void MessageQueueKeepsTheShownMessageWhileTheAnimatorStillReportsIdle()
+    {
+        MatchRun.Play(GameType.SOLO, 1f);
+        MessageQueue feed = TestHost.Find<MessageQueue>("KillFeed");
+        feed.Enqueue("first", 1f);
+        feed.Enqueue("second", 1f);
+        TestHost.Wait(0.5f);
+        Assert.Equal("first", TestHost.Text("KillFeedText"));
+    }
+
+    [Fact]
     public void RoofHidesForTheObservedPlayerOnly_ObstaclesGroupWithTouchingWalls()
     {
         MatchRun.Play();

@@ -190,7 +190,8 @@ public class MatchTests
         Assert.Equal(bots[0].fakeName + " > " + bots[1].fakeName, TestHost.Text("KillFeedText"));
         bots[2].Die(bots[2], NetworkedPlayer.DeathReport.GUN);
         bots[3].Die(bots[0], NetworkedPlayer.DeathReport.BOUNDS);
-        TestHost.Wait(0.1f);
+        // The feed shows each line for its 3 s in turn: the kill, the suicide, then this one.
+        TestHost.Wait(6.1f);
         Assert.Equal("> " + bots[3].fakeName, TestHost.Text("KillFeedText"));
         Assert.Equal(bots[0].photonView.viewID, match.ScoresList()[0].aiPhotonViewId);
         Assert.Equal(1, match.ScoresList()[0].kills);

@@ -198,6 +198,22 @@ public class MenuTests
         Assert.True(TestHost.Logged("OpenURL: https://play.google.com/store/apps/details?id=com.example.game"));
     }
 
+    [Fact]
+    public void SharePrizeUnlocksOnlyOnACompletedShare_RateUsPromptShowsOnTheFourthLaunch()
+    {
+        TestHost.Start(() => PlayerPrefs.SetInt("gameLaunchesRateUs", 3));
+        Assert.True(Active("RateUsPanel"));
+        TestHost.Press("CharacterButton", "MenuSwitchButton.OnClick");
+        Clothing.LockId("clothing_shirt_000");
+        ClothingPanelEntry entry = SceneKit.Find("ShirtEntries").GetComponentsInChildren<ClothingPanelEntry>()
+            .First(e => (string)SceneKit.Get(e, "id") == "clothing_shirt_000");
+        entry.OnPressed();
+        HighScoreSnapshot.Instance().Share(entry);
+        Assert.False(Clothing.IsIdUnlocked("clothing_shirt_000"));
+        TestHost.Press("HighScoreSnapshot", "HighScoreSnapshot.FinishedSharing", "COMPLETED");
+        Assert.True(Clothing.IsIdUnlocked("clothing_shirt_000"));
+    }
+
     /// <summary>
     /// Serves the promo icon (a PNG) and link from 127.0.0.1 and runs the sessions in real time.
     /// </summary>
