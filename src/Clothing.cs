@@ -132,15 +132,6 @@ public class Clothing : MonoBehaviour
     private const float headVerticalOffset = -0.04f;
 
     /// <summary>
-    /// Every constructed instance makes sure the default items are unlocked. unlockSocial skips ids
-    /// that are already unlocked, so repeated calls write nothing new.
-    /// </summary>
-    public Clothing()
-    {
-        unlockSocial();
-    }
-
-    /// <summary>
     /// Combined result of Generate, shaped for JsonUtility. The *Stat fields are raw sums of every
     /// piece's base stats. The _actual* fields are those sums mapped to gameplay multipliers.
     /// </summary>
@@ -353,10 +344,13 @@ public class Clothing : MonoBehaviour
     /// <summary>
     /// Records the prefab's layer and each part's authored local scale, position and rotation so
     /// Recycle can undo Rig. Every part array must be assigned in the inspector; an empty array is
-    /// fine, but a null array throws here.
+    /// fine, but a null array throws here. Every awakened instance first makes sure the default
+    /// items are unlocked (PlayerPrefs can't be used in a constructor); unlockSocial skips ids that
+    /// are already unlocked, so repeated calls write nothing new.
     /// </summary>
     private void Awake()
     {
+        unlockSocial();
         defaultLayer = gameObject.layer;
 
         bodyPartsScale = new Vector3[bodyParts.Length];

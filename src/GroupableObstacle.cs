@@ -26,10 +26,12 @@ public class GroupableObstacle : MonoBehaviour {
 			// Reading bounds with identity rotation gives the unrotated extents; world-space
 			// bounds of a rotated box would be larger.
 			groupingCollider.transform.rotation = Quaternion.identity;
+			Physics.SyncTransforms ();
 			
 			Bounds groupingBounds = groupingCollider.bounds;
 			
 			groupingCollider.transform.rotation = savedRotation;
+			Physics.SyncTransforms ();
 			// The centre is taken after restoring rotation, while the size comes from the
 			// unrotated bounds.
 			Bounds overlapBounds = groupingCollider.bounds;
@@ -67,7 +69,7 @@ public class GroupableObstacle : MonoBehaviour {
 
 
 			foreach (MeshFilter meshFilter in meshFilters) {
-				Gizmos.DrawWireMesh (meshFilter.sharedMesh, groupedCollider.transform.position, groupedCollider.transform.rotation, groupedCollider.transform.lossyScale);
+				Gizmos.DrawWireMesh (meshFilter.sharedMesh, meshFilter.transform.position, meshFilter.transform.rotation, meshFilter.transform.lossyScale);
 			}
 		}
 	}

@@ -89,6 +89,8 @@ public class InputManager : MonoBehaviour {
 		attackStart = Vector2.zero;
 		moveStart = Vector2.zero;
 		curMove = Vector2.zero;
+		curAttack = Vector2.zero;
+		moveStart_screen = curMove_screen = attackStart_screen = curAttack_screen = Vector2.zero;
 		moveIndex = -1;
 		attackIndex = -1;
 	}

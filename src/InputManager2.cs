@@ -41,8 +41,15 @@ public class InputManager2 : MonoBehaviour {
 		EasyTouch.On_TouchStart -= OnTouchStart;
 		EasyTouch.On_Swipe -= OnTouchMove;
 		EasyTouch.On_TouchUp -= OnTouchEnd;
-		// Also drops any fire that has not been consumed.
+		// Frees both sides as OnTouchEnd frees one, and also drops any fire that has not been consumed.
+		moveIndex = attackIndex = -1;
 		fireInput = attackStart = moveStart = curMove = curAttack = Vector2.zero;
+		leftThumbImage.transform.position = new Vector3(225,-130,0);
+		leftOrigin.transform.position = new Vector3(160,-130,0);
+		leftThumbImage.color = new Color(1f, 1f, 1f, 0.5f);
+		rightThumbImage.transform.position = new Vector3(-225,-130,0);
+		rightOrigin.transform.position = new Vector3(-160,-130,0);
+		rightThumbImage.color = new Color(1f, 1f, 1f, 0.5f);
 	}
 	
 	void OnDestroy(){
@@ -65,6 +72,7 @@ public class InputManager2 : MonoBehaviour {
 		attackStart = Vector2.zero;
 		moveStart = Vector2.zero;
 		curMove = Vector2.zero;
+		curAttack = Vector2.zero;
 		moveIndex = -1;
 		attackIndex = -1;
 		

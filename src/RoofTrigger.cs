@@ -71,9 +71,9 @@ public class RoofTrigger : MonoBehaviour
 		BoxCollider[] componentsInChildren = GetComponentsInChildren<BoxCollider>();
 		foreach (BoxCollider boxCollider in componentsInChildren)
 		{
-			// The overlap uses this transform's rotation and half of the box size, because
+			// The overlap uses the box's own transform and half of its scaled size, because
 			// OverlapBox takes half extents.
-			Collider[] array = Physics.OverlapBox(transform.TransformPoint(boxCollider.center), boxCollider.size / 2f, transform.rotation, 1 << LayerMask.NameToLayer("Roof"), UnityEngine.QueryTriggerInteraction.Collide);
+			Collider[] array = Physics.OverlapBox(boxCollider.transform.TransformPoint(boxCollider.center), Vector3.Scale(boxCollider.size, boxCollider.transform.lossyScale) / 2f, boxCollider.transform.rotation, 1 << LayerMask.NameToLayer("Roof"), UnityEngine.QueryTriggerInteraction.Collide);
 			foreach (Collider collider in array)
 			{
 				// Duplicates are skipped, since one panel can touch several boxes.

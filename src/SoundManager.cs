@@ -120,9 +120,10 @@ public class SoundManager : MonoBehaviour {
     public static void PlayLoop2D(GameSound sound, float vol = 1f) {
         foreach (GameSoundEntry entry in soundManager.soundDict) {
             if (entry.gameSound == sound) {
+                soundManager.audioSource2D.clip = entry.soundClip;
+                soundManager.audioSource2D.volume = vol;
                 soundManager.audioSource2D.loop = true;
-                // PlayOneShot does not loop, so setting loop here does not repeat this clip.
-                soundManager.audioSource2D.PlayOneShot(entry.soundClip, vol);
+                soundManager.audioSource2D.Play();
                 return;
             }
         }
@@ -135,11 +136,12 @@ public class SoundManager : MonoBehaviour {
     }
 
 	public static void StopMenuMusic() {
-		// Update fades the music out; PlayWindLoop cancels the fade.
+		// Update fades the music out; PlayMenuMusic and PlayWindLoop cancel the fade.
 		soundManager.fading = true;
 	}
 
 	public static void PlayMenuMusic() {
+		soundManager.fading = false;
 		soundManager.menuMusic.clip = soundManager.music;
 		if (!soundManager.menuMusic.isPlaying) {
 			soundManager.menuMusic.Play();

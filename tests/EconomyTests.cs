@@ -79,6 +79,9 @@ public class EconomyTests
         Assert.True(spin.IsPlaying("spinCommon") || spin.IsPlaying("spinRare") || spin.IsPlaying("spinEpic"));
         // The first crate gives a shirt: the common one for a common spin, else the uncommon one.
         string prize = spin.IsPlaying("spinCommon") ? "clothing_shirt_02" : "clothing_shirt_12";
+        // The ratchet loops through the spin, past its half-second clip.
+        TestHost.Wait(1f);
+        Assert.True(TestHost.Find<AudioSource>("AudioSource2D").isPlaying);
 
         foreach (string step in prizeSteps)
         {

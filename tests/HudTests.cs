@@ -103,6 +103,14 @@ public class HudTests
         Assert.False(panel.activeSelf);
         roof.OnTriggerExit(MatchRun.Me.GetComponent<Collider>());
         Assert.True(panel.activeSelf);
+        // Registered again (panel colliders on, as in the editor) from a child box placed and scaled as the room.
+        panel.GetComponent<Collider>().enabled = SceneKit.Find("RoofPanel1").GetComponent<Collider>().enabled = true;
+        roof.GetComponent<BoxCollider>().size = Vector3.zero;
+        Transform room = SceneKit.Child<BoxCollider>(roof.transform, "Room").transform;
+        room.localPosition = new Vector3(0f, 2f, 0f);
+        room.localScale = new Vector3(10f, 4f, 10f);
+        roof.RegisterRoofPanels();
+        Assert.Equal(2, ((GameObject[])SceneKit.Get(roof, "roofPanels")).Length);
 
         GroupableObstacle wall0 = TestHost.Find<GroupableObstacle>("Wall0");
         Transform wall1 = SceneKit.Find("Wall1").transform;

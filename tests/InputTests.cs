@@ -43,5 +43,6 @@ public class InputTests
         Touch("start", 2, 480, 540);
         Touch("move", 2, 480, 600);
         Assert.True(InputManager.MoveInput().y > 1f);
+        Assert.Equal(60f / 1080f, InputManager2.MoveInput().y, 4);
     }
 }

@@ -172,7 +172,7 @@ public class MenuTests
     {
         TestHost.Start();
         TestHost.Press("CharacterButton", "MenuSwitchButton.OnClick");
-        // Every Clothing made unlocks the social pieces, so one is locked as a cloud restore would.
+        // Every Clothing that wakes unlocks the social pieces, so one is locked as a cloud restore would.
         Clothing.LockId("clothing_shoes_35");
         ClothingPanelEntry entry = SceneKit.Find("ShoesEntries").GetComponentsInChildren<ClothingPanelEntry>()
             .First(e => (string)SceneKit.Get(e, "id") == "clothing_shoes_35");

@@ -39,6 +39,9 @@ namespace UnityEngine
 
     public class Physics
     {
+        /// <summary>Colliders here always follow their transforms, so there is nothing to sync.</summary>
+        public static void SyncTransforms() { }
+
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask)
         {
             return OverlapBox(center, halfExtents, orientation, layerMask, QueryTriggerInteraction.UseGlobal);
