@@ -41,15 +41,8 @@ public class InputManager2 : MonoBehaviour {
 		EasyTouch.On_TouchStart -= OnTouchStart;
 		EasyTouch.On_Swipe -= OnTouchMove;
 		EasyTouch.On_TouchUp -= OnTouchEnd;
-		// Frees both sides as OnTouchEnd frees one, and also drops any fire that has not been consumed.
-		moveIndex = attackIndex = -1;
-		fireInput = attackStart = moveStart = curMove = curAttack = Vector2.zero;
-		leftThumbImage.transform.position = new Vector3(225,-130,0);
-		leftOrigin.transform.position = new Vector3(160,-130,0);
-		leftThumbImage.color = new Color(1f, 1f, 1f, 0.5f);
-		rightThumbImage.transform.position = new Vector3(-225,-130,0);
-		rightOrigin.transform.position = new Vector3(-160,-130,0);
-		rightThumbImage.color = new Color(1f, 1f, 1f, 0.5f);
+		// Frees both sides and puts the thumbs back at rest, as at start; also drops any fire that has not been consumed.
+		Reset();
 	}
 	
 	void OnDestroy(){
