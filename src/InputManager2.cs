@@ -41,8 +41,8 @@ public class InputManager2 : MonoBehaviour {
 		EasyTouch.On_TouchStart -= OnTouchStart;
 		EasyTouch.On_Swipe -= OnTouchMove;
 		EasyTouch.On_TouchUp -= OnTouchEnd;
-		// Also drops any fire that has not been consumed.
-		fireInput = attackStart = moveStart = curMove = curAttack = Vector2.zero;
+		// Frees both sides and puts the thumbs back at rest, as at start; also drops any fire that has not been consumed.
+		Reset();
 	}
 	
 	void OnDestroy(){
@@ -65,6 +65,7 @@ public class InputManager2 : MonoBehaviour {
 		attackStart = Vector2.zero;
 		moveStart = Vector2.zero;
 		curMove = Vector2.zero;
+		curAttack = Vector2.zero;
 		moveIndex = -1;
 		attackIndex = -1;
 		
