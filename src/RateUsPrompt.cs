@@ -36,7 +36,9 @@ public class RateUsPrompt : MonoBehaviour
 			prompt.SetActive(true);
 		}
 		else
+		{
 			prompt.SetActive(false);
+		}
 	}
 
 	public void PressedYes()
