@@ -60,10 +60,8 @@ public class InputManager : MonoBehaviour {
 		EasyTouch.On_TouchStart -= OnTouchStart;
 		EasyTouch.On_Swipe -= OnTouchMove;
 		EasyTouch.On_TouchUp -= OnTouchEnd;
-		// Frees both sides as OnTouchEnd frees one, so a drag interrupted by disabling does not persist.
-		moveIndex = attackIndex = -1;
-		attackStart = moveStart = curMove = curAttack = Vector2.zero;
-		moveStart_screen = curMove_screen = attackStart_screen = curAttack_screen = Vector2.zero;
+		// Frees both sides as at start and hides the thumbs, so a drag interrupted by disabling does not persist.
+		Reset();
 		leftOrigin.SetActive(false);
 		leftThumb.SetActive(false);
 		rightOrigin.SetActive(false);

@@ -80,6 +80,9 @@ public class HudTests
         feed.Enqueue("second", 1f);
         TestHost.Wait(0.01f);
         Assert.Equal("first", TestHost.Text("KillFeedText"));
+        // The animator still reports idle while it moves to the shown state: the shown message stays.
+        TestHost.Wait(0.5f);
+        Assert.Equal("first", TestHost.Text("KillFeedText"));
         Assert.True(animator.GetBool("On"));
         animator.SetStateName("MessageShow");
         TestHost.Wait(1.1f);
@@ -88,17 +91,6 @@ public class HudTests
         animator.SetStateName("MessageIdle");
         TestHost.Wait(0.1f);
         Assert.Equal("second", TestHost.Text("KillFeedText"));
-    }
-
-    [Fact]
-    public void MessageQueueKeepsTheShownMessageWhileTheAnimatorStillReportsIdle()
-    {
-        MatchRun.Play(GameType.SOLO, 1f);
-        MessageQueue feed = TestHost.Find<MessageQueue>("KillFeed");
-        feed.Enqueue("first", 1f);
-        feed.Enqueue("second", 1f);
-        TestHost.Wait(0.5f);
-        Assert.Equal("first", TestHost.Text("KillFeedText"));
     }
 
     [Fact]
