@@ -127,6 +127,7 @@ public class GameController : MonoBehaviour
     public static int[] levelXpTotals;
 
     private static string lastProcessedUrl = string.Empty;
+    private static string lastProcessedLobbyUrl = string.Empty;
 
     public void OnBackupUnlockablesPressed()
     {
@@ -753,9 +754,11 @@ public class GameController : MonoBehaviour
     public static bool ParseLobbyInvite(out string lobbyId)
     {
         lobbyId = null;
-        if(!AndroidDeepLink.GetURL().Equals("null"))
+        string url = AndroidDeepLink.GetURL();
+        if(!url.Equals("null") && !url.Equals(lastProcessedLobbyUrl))
         {
             string parsedLobbyId = AndroidDeepLink.GetValueInString("lobbyId");
+            lastProcessedLobbyUrl = url;
             if(!string.IsNullOrEmpty(parsedLobbyId) && LobbyManager.Instance().IsValidGameLobbyId(parsedLobbyId))
             {
                 lobbyId = parsedLobbyId;

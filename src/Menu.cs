@@ -12,11 +12,6 @@ public class Menu : MonoBehaviour
     [SerializeField]
     protected GameObject menuObj;
 
-    /// <summary>
-    /// The last lobby joined from a deep link: the link stays readable after it was handled.
-    /// </summary>
-    private static string handledLobbyId;
-
     protected virtual void Awake()
     {
         menuObj.SetActive(false);
@@ -50,9 +45,8 @@ public class Menu : MonoBehaviour
         }
 
         string lobbyId;
-        if (joinLobby && GameController.ParseLobbyInvite(out lobbyId) && lobbyId != handledLobbyId)
+        if (joinLobby && GameController.ParseLobbyInvite(out lobbyId))
         {
-            handledLobbyId = lobbyId;
             if (NetworkManagerWiz.IsInOfflineMode())
             {
                 NetworkManagerWiz.Instance().ExitOfflineMode();

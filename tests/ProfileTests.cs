@@ -158,7 +158,7 @@ public class ProfileTests
             Assert.Equal(displayName, name);
             Assert.Equal(lobby, GameController.ParseLobbyInvite(out lobbyId));
             Assert.False(GameController.ParseFriendInvite(out id, out name));
-            Assert.Equal(lobby, GameController.ParseLobbyInvite(out lobbyId));
+            Assert.False(GameController.ParseLobbyInvite(out lobbyId));
         }, "DEEP_LINK_URL", url);
     }
 }
