@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J16: clothing stats, armor drops, combos, rigging on a body, world models and the owned and
+/// Clothing stats, armor drops, combos, rigging on a body, world models and the owned and
 /// worn flags.
 /// </summary>
 public class ClothingTests
@@ -38,7 +38,7 @@ public class ClothingTests
     }
 
     [Fact]
-    public void J16_ARareBodyArmorComboIsRiggedRecycledAndShownInTheWorld()
+    public void ARareBodyArmorComboIsRiggedRecycledAndShownInTheWorld()
     {
         TestHost.Start();
         Clothing piece = Make("armor_body_00");

@@ -4,7 +4,7 @@ using UnityEngine.Purchasing;
 using Xunit;
 
 /// <summary>
-/// J5 prize crate, J6 reward box and J7 store, from the menu scene as the example builds it.
+/// The prize crate, the reward box and the store, from the menu scene as the example builds it.
 /// </summary>
 public class EconomyTests
 {
@@ -198,7 +198,7 @@ public class EconomyTests
     /// the box opens after the video and waits 7 minutes.
     /// </summary>
     [Fact]
-    public void J6_RewardBoxOpensAfterTheFirstMatchAndCrate()
+    public void RewardBoxOpensAfterTheFirstMatchAndCrate()
     {
         Start(null);
         TestHost.Press("PlayButton", "MenuSwitchButton.OnClick");

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J15: gun stats, descriptors, attachments by rarity, the bonus gun and the pool.
+/// Gun stats, descriptors, attachments by rarity, the bonus gun and the pool.
 /// </summary>
 public class GunTests
 {
@@ -32,7 +32,7 @@ public class GunTests
     }
 
     [Fact]
-    public void J15_TheStandGunAGeneratedGunAndItsCopy()
+    public void TheStandGunAGeneratedGunAndItsCopy()
     {
         TestHost.Start();
         Gun shown = TestHost.Find<Gun>("pistol_1911(Clone)");

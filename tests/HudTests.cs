@@ -16,7 +16,7 @@ public class HudTests
     }
 
     [Fact]
-    public void J25_NameTagsHealthFillBlinkTeammateIconAndProximityFade()
+    public void NameTagsHealthFillBlinkTeammateIconAndProximityFade()
     {
         MatchRun.Play(GameType.DUO);
         NetworkedPlayer me = MatchRun.Me;

@@ -9,7 +9,7 @@ public class InputTests
     }
 
     [Fact]
-    public void J23_ThumbDragsGiveGroundMovesClampedVectorsAndOneFire()
+    public void ThumbDragsGiveGroundMovesClampedVectorsAndOneFire()
     {
         MatchRun.Play(GameType.SOLO, 1f);
         Touch("start", 0, 480, 540);

@@ -9,7 +9,7 @@ public class MatchSoundTests
     }
 
     [Fact]
-    public void J24_SoundsLoopsMusicWindAndFadeOut()
+    public void SoundsLoopsMusicWindAndFadeOut()
     {
         TestHost.Start();
         AudioSource source2D = Source("audioSource2D");

@@ -46,7 +46,7 @@ public static class MatchRun
 public class MatchTests
 {
     [Fact]
-    public void J18_OfflineJoinLoadsTheArenaFillsAndStartsTheMatch()
+    public void OfflineJoinLoadsTheArenaFillsAndStartsTheMatch()
     {
         TestHost.Start();
         TestHost.Press("PlayButton", "MenuSwitchButton.OnClick");
@@ -113,7 +113,7 @@ public class MatchTests
     [Theory]
     [InlineData(GameType.DUO, 2)]
     [InlineData(GameType.SQUAD, 4)]
-    public void J19_TeamsAreFilledAndBotsStartNearTheirHuman(GameType type, int size)
+    public void TeamsAreFilledAndBotsStartNearTheirHuman(GameType type, int size)
     {
         MatchManager match = MatchRun.Play(type);
         List<NetworkedPlayer> players = match.NetworkedPlayers();
@@ -186,7 +186,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void J20_ScoreboardFollowsJoinsKillsAndLeaves()
+    public void ScoreboardFollowsJoinsKillsAndLeaves()
     {
         MatchManager match = MatchRun.Play(GameType.SOLO, 6f);
         int rows = match.ScoresList().Count;
@@ -216,7 +216,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void J20_PlayerPutOffTheMapDiesOutOfBounds()
+    public void PlayerPutOffTheMapDiesOutOfBounds()
     {
         MatchManager match = MatchRun.Play();
         Program.Run("press Player(Clone) Transform.set_position 500,0,0".Split(' '));
@@ -256,7 +256,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void J21_DeadTeamFillsTheResultsAndEndsTheMatch()
+    public void DeadTeamFillsTheResultsAndEndsTheMatch()
     {
         MatchManager match = MatchRun.Play();
         List<AIPlayer> bots = MatchRun.Bots();
@@ -280,7 +280,7 @@ public class MatchTests
     [Theory]
     [InlineData(GameType.SOLO, "1/16")]
     [InlineData(GameType.DUO, "1/8")]
-    public void J13_LastTeamStandingWinsAndEndsTheMatch(GameType type, string rank)
+    public void LastTeamStandingWinsAndEndsTheMatch(GameType type, string rank)
     {
         MatchManager match = MatchRun.Play(type);
         foreach (AIPlayer foe in MatchRun.Bots().Where(b => !b.IsTeammate(MatchRun.Me)))

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The menu jobs (J1-J4, J9-J12, J26) played through the example's menu scene, then the rules they rest on.
+/// The menu jobs played through the example's menu scene, then the rules they rest on.
 /// </summary>
 public class MenuTests
 {
@@ -17,7 +17,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J1_BootSetsUpTheProfileAndASecondStartReadsItBack()
+    public void BootSetsUpTheProfileAndASecondStartReadsItBack()
     {
         TestHost.Start();
         Assert.True(Active("StartPanel"));
@@ -61,7 +61,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J2_MenusSwitchAndPlayJoinsAMatchThatTheLeaveButtonEnds()
+    public void MenusSwitchAndPlayJoinsAMatchThatTheLeaveButtonEnds()
     {
         TestHost.Start();
         TestHost.Press("MenuStart", "MenuStart.DoStartStuff");
@@ -105,7 +105,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J26_PromptedTutorialEndsWhenItsHologramsAreHitAndCountsNoMatch()
+    public void PromptedTutorialEndsWhenItsHologramsAreHitAndCountsNoMatch()
     {
         TestHost.Start();
         TestHost.Press("MenuStart", "MenuStart.DoStartStuff");
@@ -127,7 +127,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J3_TogglesFlipAreStoredAndReadBackOnRestart()
+    public void TogglesFlipAreStoredAndReadBackOnRestart()
     {
         TestHost.Start();
         TestHost.Press("SettingsButton", "MenuSwitchButton.OnClick");
@@ -151,7 +151,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J4_EscapePressesTheHighestActiveBackButtonAndQuitBackExits()
+    public void EscapePressesTheHighestActiveBackButtonAndQuitBackExits()
     {
         TestHost.Start();
         TestHost.Press("SettingsButton", "MenuSwitchButton.OnClick");
@@ -168,7 +168,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J9_SocialLinkUnlocksTheEntryOnceOnReturnAndRateUsCountsAndRates()
+    public void SocialLinkUnlocksTheEntryOnceOnReturnAndRateUsCountsAndRates()
     {
         TestHost.Start();
         TestHost.Press("CharacterButton", "MenuSwitchButton.OnClick");
@@ -218,7 +218,7 @@ public class MenuTests
     /// Serves the promo icon (a PNG) and link from 127.0.0.1 and runs the sessions in real time.
     /// </summary>
     [Fact]
-    public void J10_SecondSessionShowsThePromoAndAClickOpensItsLinkOnce()
+    public void SecondSessionShowsThePromoAndAClickOpensItsLinkOnce()
     {
         byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC");
         int port = 0;
@@ -290,7 +290,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J11_SoldierStandWearsTheSelectionAndRemoveButtonTakesAPieceOff()
+    public void SoldierStandWearsTheSelectionAndRemoveButtonTakesAPieceOff()
     {
         TestHost.Start();
         Transform stand = (Transform)SceneKit.Get(SoldierStand.Instance(), "bodyParent");
@@ -310,7 +310,7 @@ public class MenuTests
     [InlineData(2, 4, "2nd")]
     [InlineData(1, 5, "1st")]
     [InlineData(1000, 0, "")]
-    public void J12_StoredBestRankPosesTheSnapshotAndShowsThePictureButton(int rank, int pose, string rankText)
+    public void StoredBestRankPosesTheSnapshotAndShowsThePictureButton(int rank, int pose, string rankText)
     {
         string info = "{\"rank\":" + rank + ",\"headId\":\"female_head_00\",\"baseClothingIds\":[\"clothing_shirt_001\"],\"armor\":[],\"guns\":[{\"baseId\":\"smg_00\",\"rarity\":1,\"type\":1}]}";
         TestHost.Start(() => PlayerPrefs.SetString("highScoreInfo", info));

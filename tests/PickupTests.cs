@@ -23,7 +23,7 @@ public class PickupTests
     }
 
     [Fact]
-    public void J22_PlayerInRangeIsOfferedTakesAndUsesPickups()
+    public void PlayerInRangeIsOfferedTakesAndUsesPickups()
     {
         MatchRun.Play();
         NetworkedPlayer me = MatchRun.Me;

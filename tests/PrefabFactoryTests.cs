@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// J17: prefabs by id, prizes, corrected rarity, random ids, skin materials, the pickup indicator,
+/// Prefabs by id, prizes, corrected rarity, random ids, skin materials, the pickup indicator,
 /// starter entries and the rarity table.
 /// </summary>
 public class PrefabFactoryTests
@@ -42,7 +42,7 @@ public class PrefabFactoryTests
     }
 
     [Fact]
-    public void J17_PrefabsByIdPrizesAndTheStarterEntries()
+    public void PrefabsByIdPrizesAndTheStarterEntries()
     {
         TestHost.Start();
         Assert.Equal("female_head_02", Factory.CreateHeadPrefab("female_head_02").GetComponent<Head>().Id());

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The profile jobs (J8 cloud backup, J14 progression and invites) through the example's menu
+/// The profile jobs (cloud backup, progression and invites) through the example's menu
 /// scene, then the rules they rest on: the XP table and deep-link invite parsing.
 /// </summary>
 public class ProfileTests
@@ -38,7 +38,7 @@ public class ProfileTests
     }
 
     [Fact]
-    public void J8_BackupThenChangeThenRestoreBringsTheProfileBack()
+    public void BackupThenChangeThenRestoreBringsTheProfileBack()
     {
         With(() =>
         {
@@ -70,7 +70,7 @@ public class ProfileTests
     }
 
     [Fact]
-    public void J8_NotSignedInShowsTheSignInPromptThenTheFailure()
+    public void NotSignedInShowsTheSignInPromptThenTheFailure()
     {
         TestHost.Start();
         TestHost.Press("GameController", "GameController.OnBackupUnlockablesPressed");
@@ -96,7 +96,7 @@ public class ProfileTests
     }
 
     [Fact]
-    public void J14_LevelNamesAndADeepLinkInviteFromTheStartMenu()
+    public void LevelNamesAndADeepLinkInviteFromTheStartMenu()
     {
         string lobby = "00112233445566778899aabbccddeeff";
         With(() =>

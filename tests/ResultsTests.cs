@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J13: the results of a match (MenuMatchOverMP) and the offers, coins and gems they give.
+/// The results of a match (MenuMatchOverMP) and the offers, coins and gems they give.
 /// </summary>
 public class ResultsTests
 {
