@@ -304,7 +304,7 @@ public class MatchManager : Photon.PunBehaviour {
 			yield break;
 		}
 
-		bool foundATeeeeeeeeeeeeem;
+		bool foundATeam;
 
 		bool wasMasterClient = false;
 		bool endedAsMaster = false;
@@ -331,8 +331,8 @@ public class MatchManager : Photon.PunBehaviour {
 						if (np is AIPlayer) {
 							int bestTeamId = 0;
 							bool hasBestTeamId = false;
-							int numChecks = Random.Range(0, teams.Length);
-							for (int j = numChecks; j < teams.Length + numChecks; j++) { // kinda inefficient but it's not awful
+							int startIndex = Random.Range(0, teams.Length);
+							for (int j = startIndex; j < teams.Length + startIndex; j++) { // kinda inefficient but it's not awful
 								int teamToCheck = j % teams.Length;
 								if (teams[teamToCheck].occupancy < teams[teamToCheck].capacity) {
 									if (!hasBestTeamId) {
@@ -393,9 +393,9 @@ public class MatchManager : Photon.PunBehaviour {
 								if (foundPartyTeam) { // found party team
 									AssignTeam(np, teamToUse.id);
 								} else { // does not have party team. assign
-									int numChecks = Random.Range(0, teams.Length);
-									foundATeeeeeeeeeeeeem = false;
-									for (int j = numChecks; j < teams.Length + numChecks; j++) {
+									int startIndex = Random.Range(0, teams.Length);
+									foundATeam = false;
+									for (int j = startIndex; j < teams.Length + startIndex; j++) {
 										int teamToCheck = j % teams.Length;
 										if (teams[teamToCheck].capacity - teams[teamToCheck].occupancy >= foundPartySize) {
 											teamToUse = teams[teamToCheck];
@@ -404,11 +404,11 @@ public class MatchManager : Photon.PunBehaviour {
 											if (!teams[teamToCheck].parties.Contains(foundPartyId)) {
 												teams[teamToCheck].parties.Add(foundPartyId);
 											}
-											foundATeeeeeeeeeeeeem = true;
+											foundATeam = true;
 											break;
 										}
 									}
-									if (!foundATeeeeeeeeeeeeem) {
+									if (!foundATeam) {
 										for (int k = 0; k < extraTeams.Length; k++) {
 											if (extraTeams[k].capacity - extraTeams[k].occupancy >= foundPartySize) {
 												teamToUse = extraTeams[k];
@@ -417,33 +417,33 @@ public class MatchManager : Photon.PunBehaviour {
 												if (!extraTeams[k].parties.Contains(foundPartyId)) {
 													extraTeams[k].parties.Add(foundPartyId);
 												}
-												foundATeeeeeeeeeeeeem = true;
+												foundATeam = true;
 												break;
 											}
 										}
 									}
 								}
 							} else { // just assign to a team
-								int numChecks = Random.Range(0, teams.Length);
-								foundATeeeeeeeeeeeeem = false;
-								for (int j = numChecks; j < teams.Length + numChecks; j++) {
+								int startIndex = Random.Range(0, teams.Length);
+								foundATeam = false;
+								for (int j = startIndex; j < teams.Length + startIndex; j++) {
 									int teamToCheck = j % teams.Length;
 									if (teams[teamToCheck].capacity - teams[teamToCheck].occupancy >= 1) {
 										TeamDefinition teamToUse = teams[teamToCheck];
 										AssignTeam(np, teamToUse.id);
 										teams[teamToCheck].occupancy += 1;
-										foundATeeeeeeeeeeeeem = true;
+										foundATeam = true;
 										break;
 									}
 								}
 
-								if (!foundATeeeeeeeeeeeeem) {
+								if (!foundATeam) {
 									for (int k = 0; k < extraTeams.Length; k++) {
 										if (extraTeams[k].capacity - extraTeams[k].occupancy >= 1) {
 											TeamDefinition teamToUse = extraTeams[k];
 											AssignTeam(np, teamToUse.id);
 											extraTeams[k].occupancy += 1;
-											foundATeeeeeeeeeeeeem = true;
+											foundATeam = true;
 											break;
 										}
 									}
