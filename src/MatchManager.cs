@@ -193,8 +193,8 @@ public class MatchManager : Photon.PunBehaviour {
 		}
 
 		spawnBasis = GetNormalizedSpawnBasis(player.teamId);
-		Vector2 o = new Vector2(Random.Range(-1.0f, 1.0f), Random.Range(-1.0f, 1.0f));
-		Vector2 offset2 = o.normalized * Random.Range(0.02f, 0.05f);
+		Vector2 direction = new Vector2(Random.Range(-1.0f, 1.0f), Random.Range(-1.0f, 1.0f));
+		Vector2 offset2 = direction.normalized * Random.Range(0.02f, 0.05f);
 		Vector2 outPos2;
 		player.SetSpawnPosition(Arena.Current().NormalizedPositionToWalkablePosition(spawnBasis + offset2, out outPos2, true));
 	}
@@ -217,8 +217,8 @@ public class MatchManager : Photon.PunBehaviour {
 				if (Vector3.Distance(Arena.Current().WorldPositionToNormalizedPosition(np.nextSpawnPosition), Arena.Current().WorldPositionToNormalizedPosition(player.nextSpawnPosition)) <= 0.2f) {
 					continue;
 				}
-				Vector2 o = new Vector2(Random.Range(-1.0f, 1.0f), Random.Range(-1.0f, 1.0f));
-				Vector2 offset = o.normalized * Random.Range(0.075f, 0.1f);
+				Vector2 direction = new Vector2(Random.Range(-1.0f, 1.0f), Random.Range(-1.0f, 1.0f));
+				Vector2 offset = direction.normalized * Random.Range(0.075f, 0.1f);
 				Vector2 outPos;
 				StartCoroutine(WaitThenSetSpawnPosition(np, Arena.Current().NormalizedPositionToWalkablePosition(spawnBasis + offset, out outPos, true)));
 			}
@@ -453,7 +453,7 @@ public class MatchManager : Photon.PunBehaviour {
 					}
 				}
 				if (!IsOpen()) {	
-					int maxAiPlayers = Mathf.RoundToInt((float)Mathf.Min(ServerSideSettings.CurrentSettings().MaxAiPlayers(mapId), PhotonNetwork.room.MaxPlayers - PhotonNetwork.room.PlayerCount));
+					int maxAiPlayers = Mathf.RoundToInt(Mathf.Min(ServerSideSettings.CurrentSettings().MaxAiPlayers(mapId), PhotonNetwork.room.MaxPlayers - PhotonNetwork.room.PlayerCount));
 					if (NumAiPlayers() >= maxAiPlayers && numAssignedPlayers >= networkedPlayers.Count) {
 						endedAsMaster = true;
 						break;
@@ -462,7 +462,7 @@ public class MatchManager : Photon.PunBehaviour {
 				wasMasterClient = true;
 			} else {
 				if (!IsOpen()) {
-					int maxAiPlayers = Mathf.RoundToInt((float)Mathf.Min(ServerSideSettings.CurrentSettings().MaxAiPlayers(mapId), PhotonNetwork.room.MaxPlayers - PhotonNetwork.room.PlayerCount));
+					int maxAiPlayers = Mathf.RoundToInt(Mathf.Min(ServerSideSettings.CurrentSettings().MaxAiPlayers(mapId), PhotonNetwork.room.MaxPlayers - PhotonNetwork.room.PlayerCount));
 					int totalNumAssignedPlayers = 0;
 					foreach (NetworkedPlayer thisPlayer in networkedPlayers) {
 						if (thisPlayer != null) {
@@ -1360,9 +1360,8 @@ public class MatchManager : Photon.PunBehaviour {
 		bool foundKillee = false;
 		foreach (ScoreboardEntry entry in scoreboardEntries) {
 			if (entry.player == killee && entry.aiPhotonViewId == killeeAiPhotonViewId) {
-				ScoreboardEntry myKillee = entry;
 				foundKillee = true;
-				killeeName = myKillee.name;
+				killeeName = entry.name;
 				break;
 			}
 		}
@@ -1475,14 +1474,14 @@ public class MatchManager : Photon.PunBehaviour {
 					temp.player = PhotonNetwork.player;
 					scoreboardEntries[i] = temp;
 				}
-				ScoreboardEntry ze = scoreboardEntries[i];
+				ScoreboardEntry entry = scoreboardEntries[i];
 				photonView.RPC("UpdateMatchScoreboard", PhotonTargets.All,
 					0, // op
-					ze.player, // player
-					ze.aiPhotonViewId,
-					ze.team,
-					ze.kills,
-					ze.deaths
+					entry.player, // player
+					entry.aiPhotonViewId,
+					entry.team,
+					entry.kills,
+					entry.deaths
 				);
 			}
 			// re-call RegisterStartMatch
