@@ -17,12 +17,12 @@ public class SafeAreaLine : MonoBehaviour
 		}
 		this.transform.localScale = Vector3.one * radius;
 		// For example, radius 2.6 rounds to 3, which gives a texture tiling of 0.375.
-		float w = 0.125f * Mathf.Round(radius);
+		float tiling = 0.125f * Mathf.Round(radius);
 		// Width is divided by the radius. For example, radius 4 gives a width of 0.2.
-		float num = 0.8f / radius;
-		LineRenderer componentInChildren = GetComponentInChildren<LineRenderer>();
-		componentInChildren.sharedMaterial.SetTextureScale("_MainTex", new Vector2(w, 1f));
-		componentInChildren.startWidth = num;
-		componentInChildren.endWidth = num;
+		float width = 0.8f / radius;
+		LineRenderer line = GetComponentInChildren<LineRenderer>();
+		line.sharedMaterial.SetTextureScale("_MainTex", new Vector2(tiling, 1f));
+		line.startWidth = width;
+		line.endWidth = width;
 	}
 }
