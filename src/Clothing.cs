@@ -113,8 +113,7 @@ public class Clothing : MonoBehaviour
     private float capacity;
 
     /// <summary>
-    /// These bounds are the same values as the literals in ActualArmor, ActualSpeed and
-    /// ActualVisibility. Editing either side does not update the other.
+    /// These bounds are the values ActualArmor, ActualSpeed and ActualVisibility lerp between.
     /// </summary>
     private const float minArmor = 0.0f;
     private const float maxArmor = 0.6f;
@@ -218,17 +217,17 @@ public class Clothing : MonoBehaviour
     /// </summary>
     public static float ArmorBonus(int level)
     {
-        return Mathf.Lerp(0.0f, 3.0f, Mathf.InverseLerp(0.0f, 5.0f, (float)level));
+        return Mathf.Lerp(0.0f, 3.0f, Mathf.InverseLerp(0.0f, 5.0f, level));
     }
 
     public static float SpeedBonus(int level)
     {
-        return Mathf.Lerp(0.0f, 3.0f, Mathf.InverseLerp(0.0f, 5.0f, (float)level));
+        return Mathf.Lerp(0.0f, 3.0f, Mathf.InverseLerp(0.0f, 5.0f, level));
     }
 
     public static float CapacityBonus(int level)
     {
-        return Mathf.Lerp(0.0f, 3.0f, Mathf.InverseLerp(0.0f, 5.0f, (float)level));
+        return Mathf.Lerp(0.0f, 3.0f, Mathf.InverseLerp(0.0f, 5.0f, level));
     }
 
     /// <summary>
@@ -237,7 +236,7 @@ public class Clothing : MonoBehaviour
     /// </summary>
     public static float ActualArmor(float armorStat)
     {
-        return Mathf.LerpUnclamped(0.0f, 0.60f, (armorStat + 10.0f) / (20.0f));
+        return Mathf.LerpUnclamped(minArmor, maxArmor, (armorStat + 10.0f) / (20.0f));
     }
 
     /// <summary>
@@ -246,12 +245,12 @@ public class Clothing : MonoBehaviour
     /// </summary>
     public static float ActualSpeed(float speedStat)
     {
-        return Mathf.Lerp(0.75f, 1.25f, Mathf.InverseLerp(-10.0f, 10.0f, speedStat));
+        return Mathf.Lerp(minSpeed, maxSpeed, Mathf.InverseLerp(-10.0f, 10.0f, speedStat));
     }
 
     public static float ActualVisibility(float visibilityStat)
     {
-        return Mathf.Lerp(0.75f, 1.25f, Mathf.InverseLerp(-10.0f, 10.0f, visibilityStat));
+        return Mathf.Lerp(minVisibility, maxVisibility, Mathf.InverseLerp(-10.0f, 10.0f, visibilityStat));
     }
 
     /// <summary>
@@ -753,7 +752,7 @@ public class Clothing : MonoBehaviour
 
         comboDescriptor._actualArmor = ActualArmor(comboDescriptor.armorStat);
         comboDescriptor._actualSpeed = ActualSpeed(comboDescriptor.speedStat);
-        comboDescriptor._actualVisibility = comboDescriptor._actualVisibility = ActualVisibility(comboDescriptor.visibilityStat);
+        comboDescriptor._actualVisibility = ActualVisibility(comboDescriptor.visibilityStat);
 
         string json = JsonUtility.ToJson(comboDescriptor, true);
 
@@ -771,7 +770,7 @@ public class Clothing : MonoBehaviour
     {
         if (purgeExistingItems)
         {
-            var clothes = bodyParent.GetComponentsInChildren<Clothing>() as Clothing[];
+            var clothes = bodyParent.GetComponentsInChildren<Clothing>();
 
             foreach (Clothing clothing in clothes)
             {
