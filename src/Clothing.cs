@@ -518,15 +518,15 @@ public class Clothing : MonoBehaviour
 
         GameObject prefab = PrefabFactory.Instance().CreateClothingPrefab(descriptor.clothingParts[0].id);
         Clothing combineClothes = prefab.GetComponent<Clothing>();
-        GameObject gObj = new GameObject(string.Format("WorldModel_{0}", descriptor.type.ToString()));
-        gObj.transform.position = combineClothes.transform.position;
-        gObj.transform.rotation = combineClothes.transform.rotation;
-        gObj.transform.localScale = combineClothes.transform.localScale;
+        GameObject root = new GameObject(string.Format("WorldModel_{0}", descriptor.type.ToString()));
+        root.transform.position = combineClothes.transform.position;
+        root.transform.rotation = combineClothes.transform.rotation;
+        root.transform.localScale = combineClothes.transform.localScale;
 
         if(combineClothes.worldModel != null)
         {
             GameObject wm = GameObject.Instantiate(combineClothes.worldModel);
-            wm.transform.SetParent(gObj.transform);
+            wm.transform.SetParent(root.transform);
             wm.transform.localScale = Vector3.one;
             wm.transform.localRotation = Quaternion.identity;
             wm.transform.localPosition = Vector3.zero;
@@ -543,7 +543,7 @@ public class Clothing : MonoBehaviour
             if (clothScript.worldModel != null)
             {
                 GameObject wm = GameObject.Instantiate(clothScript.worldModel);
-                wm.transform.SetParent(gObj.transform);
+                wm.transform.SetParent(root.transform);
                 wm.transform.localScale = Vector3.one;
                 wm.transform.localRotation = Quaternion.identity;
                 wm.transform.localPosition = Vector3.zero;
@@ -551,7 +551,7 @@ public class Clothing : MonoBehaviour
             clothScript.Recycle();
         }
 
-        return gObj;
+        return root;
 
     }
 
