@@ -283,7 +283,7 @@ public class HealthBar : PunBehaviour {
 					nextProximityCheck = Time.time + Random.Range(0.05f, 0.06f);
 				}
 
-				proximityAlpha = Mathf.Lerp(proximityAlpha, proximityAlphaTarget, ((float) 1 / 0.2f) * Time.deltaTime);
+				proximityAlpha = Mathf.Lerp(proximityAlpha, proximityAlphaTarget, (1 / 0.2f) * Time.deltaTime);
 				healthCanvasGroup.alpha = proximityAlpha;
 			}
 		}
