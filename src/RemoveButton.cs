@@ -7,11 +7,11 @@ public class RemoveButton : MonoBehaviour
 {
 	public void OnPressed()
 	{
-		ClothingPanel componentInParent = GetComponentInParent<ClothingPanel>();
+		ClothingPanel panel = GetComponentInParent<ClothingPanel>();
 		// With no parent panel, the press does nothing.
-		if (componentInParent != null)
+		if (panel != null)
 		{
-			componentInParent.RemoveClothing();
+			panel.RemoveClothing();
 		}
 	}
 }
