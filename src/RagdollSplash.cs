@@ -23,8 +23,8 @@ public class RagdollSplash : MonoBehaviour
 			// set either way.
 			if (PlayAreaWall.Instance().ArCullTest(base.transform.position))
 			{
-				GameObject gameObject = Object.Instantiate(splashEffect, base.transform.position, Quaternion.identity);
-				Object.Destroy(gameObject, 3f);
+				GameObject splash = Object.Instantiate(splashEffect, base.transform.position, Quaternion.identity);
+				Object.Destroy(splash, 3f);
 			}
 			splashed = true;
 			SoundManager.PlaySoundAt(GameSound.Gameplay_Water_Splash, base.transform.position, 1f);
