@@ -11,14 +11,14 @@ public class GrenadePickup : WorldPickup {
 		}
 
 		// Spawned below the level; the arena is expected to place it once registered.
-		GrenadePickup wp = PhotonNetwork.InstantiateSceneObject ("Prefabs/GrenadePickup", Vector3.down * 10.0f, Quaternion.identity, 0, new object[]{ }).GetComponent<GrenadePickup> ();
+		GrenadePickup pickup = PhotonNetwork.InstantiateSceneObject ("Prefabs/GrenadePickup", Vector3.down * 10.0f, Quaternion.identity, 0, new object[]{ }).GetComponent<GrenadePickup> ();
 
-		if (wp != null) {
-			wp.photonView.RPC ("SetUp", PhotonTargets.All, new object[]{});
-			wp.isHidden = false;
+		if (pickup != null) {
+			pickup.photonView.RPC ("SetUp", PhotonTargets.All, new object[]{});
+			pickup.isHidden = false;
 		}
 
-		return wp;
+		return pickup;
 	}
 
 	public override void OnPhotonPlayerConnected (PhotonPlayer newPlayer) {
