@@ -67,24 +67,23 @@ public class RoofTrigger : MonoBehaviour
 	public void RegisterRoofPanels()
 	{
 		Debug.LogFormat("Registering roof panels");
-		List<GameObject> list = new List<GameObject>();
-		BoxCollider[] componentsInChildren = GetComponentsInChildren<BoxCollider>();
-		foreach (BoxCollider boxCollider in componentsInChildren)
+		List<GameObject> panels = new List<GameObject>();
+		foreach (BoxCollider boxCollider in GetComponentsInChildren<BoxCollider>())
 		{
 			// The overlap uses the box's own transform and half of its scaled size, because
 			// OverlapBox takes half extents.
-			Collider[] array = Physics.OverlapBox(boxCollider.transform.TransformPoint(boxCollider.center), Vector3.Scale(boxCollider.size, boxCollider.transform.lossyScale) / 2f, boxCollider.transform.rotation, 1 << LayerMask.NameToLayer("Roof"), UnityEngine.QueryTriggerInteraction.Collide);
-			foreach (Collider collider in array)
+			Collider[] overlaps = Physics.OverlapBox(boxCollider.transform.TransformPoint(boxCollider.center), Vector3.Scale(boxCollider.size, boxCollider.transform.lossyScale) / 2f, boxCollider.transform.rotation, 1 << LayerMask.NameToLayer("Roof"), UnityEngine.QueryTriggerInteraction.Collide);
+			foreach (Collider collider in overlaps)
 			{
 				// Duplicates are skipped, since one panel can touch several boxes.
-				if (!list.Contains(collider.gameObject))
+				if (!panels.Contains(collider.gameObject))
 				{
-					list.Add(collider.gameObject);
+					panels.Add(collider.gameObject);
 					Debug.LogFormat("Adding {0}", collider.gameObject.name);
 				}
 			}
 		}
-		Debug.LogFormat("Found {0} roof panels", list.Count);
-		this.roofPanels = list.ToArray();
+		Debug.LogFormat("Found {0} roof panels", panels.Count);
+		this.roofPanels = panels.ToArray();
 	}
 }
