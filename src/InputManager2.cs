@@ -113,7 +113,7 @@ public class InputManager2 : MonoBehaviour {
 		// Maximum drag radius in normalized units. A drag of 0.176 is scaled back to 0.088.
 		// Because x and y are normalized separately, the limit is elliptical on screens that are
 		// not square.
-		float a = 0.088f;
+		float maxDrag = 0.088f;
 		Vector2 pos = g.NormalizedPosition();
 		
 		// moving input
@@ -121,10 +121,10 @@ public class InputManager2 : MonoBehaviour {
 			curMove = pos;
 			
 			float dist = Vector2.Distance(moveStart, curMove);
-			if(dist > a){
-				Vector2 temp = curMove-moveStart;
-				temp *= a/dist;
-				curMove = moveStart + temp;
+			if(dist > maxDrag){
+				Vector2 offset = curMove-moveStart;
+				offset *= maxDrag/dist;
+				curMove = moveStart + offset;
 			}
 			
 			leftThumbImage.transform.position = uiCanvas.worldCamera.ScreenToWorldPoint(new Vector3(curMove.x*uiCanvas.pixelRect.width, curMove.y*uiCanvas.pixelRect.height, leftThumbImage.transform.position.z));
@@ -135,10 +135,10 @@ public class InputManager2 : MonoBehaviour {
 			curAttack = pos;
 			
 			float dist = Vector2.Distance(attackStart, curAttack);
-			if(dist > a){
-				Vector2 temp = curAttack-attackStart;
-				temp *= a/dist;
-				curAttack = attackStart + temp;
+			if(dist > maxDrag){
+				Vector2 offset = curAttack-attackStart;
+				offset *= maxDrag/dist;
+				curAttack = attackStart + offset;
 			}
 			
 			rightThumbImage.transform.position = uiCanvas.worldCamera.ScreenToWorldPoint(new Vector3(curAttack.x*uiCanvas.pixelRect.width, curAttack.y*uiCanvas.pixelRect.height, leftThumbImage.transform.position.z));
@@ -146,8 +146,6 @@ public class InputManager2 : MonoBehaviour {
 	}
 	
 	public void OnTouchEnd(Gesture g){
-		Vector2 pos = g.NormalizedPosition();
-		
 		if(g.fingerIndex == moveIndex){
 			moveIndex = -1;
 			moveStart = curMove = Vector2.zero;
