@@ -113,8 +113,7 @@ public class Clothing : MonoBehaviour
     private float capacity;
 
     /// <summary>
-    /// These bounds are the same values as the literals in ActualArmor, ActualSpeed and
-    /// ActualVisibility. Editing either side does not update the other.
+    /// These bounds are the values ActualArmor, ActualSpeed and ActualVisibility lerp between.
     /// </summary>
     private const float minArmor = 0.0f;
     private const float maxArmor = 0.6f;
@@ -218,17 +217,17 @@ public class Clothing : MonoBehaviour
     /// </summary>
     public static float ArmorBonus(int level)
     {
-        return Mathf.Lerp(0.0f, 3.0f, Mathf.InverseLerp(0.0f, 5.0f, (float)level));
+        return Mathf.Lerp(0.0f, 3.0f, Mathf.InverseLerp(0.0f, 5.0f, level));
     }
 
     public static float SpeedBonus(int level)
     {
-        return Mathf.Lerp(0.0f, 3.0f, Mathf.InverseLerp(0.0f, 5.0f, (float)level));
+        return Mathf.Lerp(0.0f, 3.0f, Mathf.InverseLerp(0.0f, 5.0f, level));
     }
 
     public static float CapacityBonus(int level)
     {
-        return Mathf.Lerp(0.0f, 3.0f, Mathf.InverseLerp(0.0f, 5.0f, (float)level));
+        return Mathf.Lerp(0.0f, 3.0f, Mathf.InverseLerp(0.0f, 5.0f, level));
     }
 
     /// <summary>
@@ -237,7 +236,7 @@ public class Clothing : MonoBehaviour
     /// </summary>
     public static float ActualArmor(float armorStat)
     {
-        return Mathf.LerpUnclamped(0.0f, 0.60f, (armorStat + 10.0f) / (20.0f));
+        return Mathf.LerpUnclamped(minArmor, maxArmor, (armorStat + 10.0f) / (20.0f));
     }
 
     /// <summary>
@@ -246,12 +245,12 @@ public class Clothing : MonoBehaviour
     /// </summary>
     public static float ActualSpeed(float speedStat)
     {
-        return Mathf.Lerp(0.75f, 1.25f, Mathf.InverseLerp(-10.0f, 10.0f, speedStat));
+        return Mathf.Lerp(minSpeed, maxSpeed, Mathf.InverseLerp(-10.0f, 10.0f, speedStat));
     }
 
     public static float ActualVisibility(float visibilityStat)
     {
-        return Mathf.Lerp(0.75f, 1.25f, Mathf.InverseLerp(-10.0f, 10.0f, visibilityStat));
+        return Mathf.Lerp(minVisibility, maxVisibility, Mathf.InverseLerp(-10.0f, 10.0f, visibilityStat));
     }
 
     /// <summary>
@@ -519,15 +518,15 @@ public class Clothing : MonoBehaviour
 
         GameObject prefab = PrefabFactory.Instance().CreateClothingPrefab(descriptor.clothingParts[0].id);
         Clothing combineClothes = prefab.GetComponent<Clothing>();
-        GameObject gObj = new GameObject(string.Format("WorldModel_{0}", descriptor.type.ToString()));
-        gObj.transform.position = combineClothes.transform.position;
-        gObj.transform.rotation = combineClothes.transform.rotation;
-        gObj.transform.localScale = combineClothes.transform.localScale;
+        GameObject root = new GameObject(string.Format("WorldModel_{0}", descriptor.type.ToString()));
+        root.transform.position = combineClothes.transform.position;
+        root.transform.rotation = combineClothes.transform.rotation;
+        root.transform.localScale = combineClothes.transform.localScale;
 
         if(combineClothes.worldModel != null)
         {
             GameObject wm = GameObject.Instantiate(combineClothes.worldModel);
-            wm.transform.SetParent(gObj.transform);
+            wm.transform.SetParent(root.transform);
             wm.transform.localScale = Vector3.one;
             wm.transform.localRotation = Quaternion.identity;
             wm.transform.localPosition = Vector3.zero;
@@ -544,7 +543,7 @@ public class Clothing : MonoBehaviour
             if (clothScript.worldModel != null)
             {
                 GameObject wm = GameObject.Instantiate(clothScript.worldModel);
-                wm.transform.SetParent(gObj.transform);
+                wm.transform.SetParent(root.transform);
                 wm.transform.localScale = Vector3.one;
                 wm.transform.localRotation = Quaternion.identity;
                 wm.transform.localPosition = Vector3.zero;
@@ -552,7 +551,7 @@ public class Clothing : MonoBehaviour
             clothScript.Recycle();
         }
 
-        return gObj;
+        return root;
 
     }
 
@@ -753,7 +752,7 @@ public class Clothing : MonoBehaviour
 
         comboDescriptor._actualArmor = ActualArmor(comboDescriptor.armorStat);
         comboDescriptor._actualSpeed = ActualSpeed(comboDescriptor.speedStat);
-        comboDescriptor._actualVisibility = comboDescriptor._actualVisibility = ActualVisibility(comboDescriptor.visibilityStat);
+        comboDescriptor._actualVisibility = ActualVisibility(comboDescriptor.visibilityStat);
 
         string json = JsonUtility.ToJson(comboDescriptor, true);
 
@@ -771,7 +770,7 @@ public class Clothing : MonoBehaviour
     {
         if (purgeExistingItems)
         {
-            var clothes = bodyParent.GetComponentsInChildren<Clothing>() as Clothing[];
+            var clothes = bodyParent.GetComponentsInChildren<Clothing>();
 
             foreach (Clothing clothing in clothes)
             {
