@@ -287,52 +287,52 @@ public class PrefabFactory : MonoBehaviour {
 
         // A duplicate is possible only once at least this many owned ids are in the pool, 8 for
         // COMMON and 4 otherwise, so it needs more owned items at the low tier.
-        int oddsOfPurples = ( targetRarity == Rarity.COMMON ) ? 8 : 4;
+        int minOwnedForDuplicate = ( targetRarity == Rarity.COMMON ) ? 8 : 4;
 
-        List<string> blueIds = new List<string>();
-        List<string> purpleIds = new List<string>();
+        List<string> unownedIds = new List<string>();
+        List<string> ownedIds = new List<string>();
         // Tiers are tried from the top down and only while no unowned id has been found, so the
         // pool is the highest tier at or below the target that still has something unowned. Owned
-        // ids of every tier scanned go into purpleIds.
+        // ids of every tier scanned go into ownedIds.
         if( targetRarity >= Rarity.RARE ) {
            foreach (OrganizedEntries.ClothingList cl in organizedEntries.starterClothingList) {
                 foreach (string id in cl.rarityList[2].ids) {
                     if( !ClothingCanAppearInLootBox( id ) ) { continue; }
 
                     if( ! Clothing.IsIdUnlocked(id) ) {
-                       // Despite the list names, blueIds holds unowned ids and purpleIds holds
+                       // unownedIds holds unowned ids and ownedIds holds
                        // owned ones, whatever the tier.
-                       blueIds.Add(id);
+                       unownedIds.Add(id);
                     } else {
-                       purpleIds.Add(id);
+                       ownedIds.Add(id);
                     }
                 }
             }
         }
 
-        if( targetRarity >= Rarity.UNCOMMON && blueIds.Count == 0 ) {
+        if( targetRarity >= Rarity.UNCOMMON && unownedIds.Count == 0 ) {
             foreach (OrganizedEntries.ClothingList cl in organizedEntries.starterClothingList) {
                 foreach (string id in cl.rarityList[1].ids) {
                     if( !ClothingCanAppearInLootBox( id ) ) { continue; }
 
                     if( !Clothing.IsIdUnlocked( id ) ) {
-                        blueIds.Add( id );
+                        unownedIds.Add( id );
                     } else {
-                        purpleIds.Add( id );
+                        ownedIds.Add( id );
                     }
                 }
             }
         }
 
-		if( targetRarity >= Rarity.COMMON && blueIds.Count == 0 ) {
+		if( targetRarity >= Rarity.COMMON && unownedIds.Count == 0 ) {
 			foreach (OrganizedEntries.ClothingList cl in organizedEntries.starterClothingList) {
                 foreach (string id in cl.rarityList[0].ids) {
                     if( !ClothingCanAppearInLootBox( id ) ) { continue; }
 
                     if( !Clothing.IsIdUnlocked( id ) ) {
-                        blueIds.Add( id );
+                        unownedIds.Add( id );
                     } else {
-                        purpleIds.Add( id );
+                        ownedIds.Add( id );
                     }
                 }
             }
@@ -341,50 +341,50 @@ public class PrefabFactory : MonoBehaviour {
         // After a duplicate the next call never gives another duplicate: it returns an unowned id
         // or null, and always clears the flag.
         if( lastRandomPrizeWasDuplicate ) {
-            if( blueIds.Count == 0 ) {
+            if( unownedIds.Count == 0 ) {
                 lastRandomPrizeWasDuplicate = false;
                 return null;
             } else {
                 lastRandomPrizeWasDuplicate = false;
-                return CreateClothingPrefab( blueIds[UnityEngine.Random.Range( 0, blueIds.Count )] ).GetComponent<Clothing>();
+                return CreateClothingPrefab( unownedIds[UnityEngine.Random.Range( 0, unownedIds.Count )] ).GetComponent<Clothing>();
             }
         }
 
-        if( blueIds.Count > 0 && purpleIds.Count > 0 ) {
-            if( purpleIds.Count >= oddsOfPurples ) {
+        if( unownedIds.Count > 0 && ownedIds.Count > 0 ) {
+            if( ownedIds.Count >= minOwnedForDuplicate ) {
                 // The share of owned ids maps linearly onto 0.25..0.75; with 2 unowned and 6 owned
                 // it is 6/8 = 0.75, giving 0.625. InverseLerp over 0..1 leaves the ratio
                 // unchanged.
-                float probOfPurple = Mathf.Lerp( 0.25f, 0.75f, Mathf.InverseLerp( 0f, 1f, ( purpleIds.Count / ( (float)blueIds.Count + (float)purpleIds.Count ) ) ) );
+                float duplicateChance = Mathf.Lerp( 0.25f, 0.75f, Mathf.InverseLerp( 0f, 1f, ( ownedIds.Count / ( (float)unownedIds.Count + ownedIds.Count ) ) ) );
                 // noDuplicates forces the unowned branch but does not clear the flag's effect on
                 // the next call.
                 if( noDuplicates ) {
-                    probOfPurple = 0f;
+                    duplicateChance = 0f;
                 }
-                if( UnityEngine.Random.Range( 0f, 1f ) < probOfPurple ) {
+                if( UnityEngine.Random.Range( 0f, 1f ) < duplicateChance ) {
                     lastRandomPrizeWasDuplicate = true;
-                    return CreateClothingPrefab( purpleIds[UnityEngine.Random.Range( 0, purpleIds.Count )] ).GetComponent<Clothing>();
+                    return CreateClothingPrefab( ownedIds[UnityEngine.Random.Range( 0, ownedIds.Count )] ).GetComponent<Clothing>();
                 } else { // give the 'normal blue gear treatment'
                     lastRandomPrizeWasDuplicate = false;
 
-                    if( blueIds.Count == 0 ) {
+                    if( unownedIds.Count == 0 ) {
                         return null;
                     } else {
-                        return CreateClothingPrefab( blueIds[UnityEngine.Random.Range( 0, blueIds.Count )] ).GetComponent<Clothing>();
+                        return CreateClothingPrefab( unownedIds[UnityEngine.Random.Range( 0, unownedIds.Count )] ).GetComponent<Clothing>();
                     }
                 }
-            } else if( purpleIds.Count < oddsOfPurples ) {
+            } else if( ownedIds.Count < minOwnedForDuplicate ) {
                 lastRandomPrizeWasDuplicate = false;
-                if( blueIds.Count == 0 ) {
+                if( unownedIds.Count == 0 ) {
                     return null;
                 } else {
-                    return CreateClothingPrefab( blueIds[UnityEngine.Random.Range( 0, blueIds.Count )] ).GetComponent<Clothing>();
+                    return CreateClothingPrefab( unownedIds[UnityEngine.Random.Range( 0, unownedIds.Count )] ).GetComponent<Clothing>();
                 }
             }
-        } else if( blueIds.Count > 0 && purpleIds.Count == 0 ) {
+        } else if( unownedIds.Count > 0 && ownedIds.Count == 0 ) {
             lastRandomPrizeWasDuplicate = false;
-            return CreateClothingPrefab( blueIds[UnityEngine.Random.Range( 0, blueIds.Count )] ).GetComponent<Clothing>();
-        } else if( blueIds.Count == 0 && purpleIds.Count > 0 ) {
+            return CreateClothingPrefab( unownedIds[UnityEngine.Random.Range( 0, unownedIds.Count )] ).GetComponent<Clothing>();
+        } else if( unownedIds.Count == 0 && ownedIds.Count > 0 ) {
             lastRandomPrizeWasDuplicate = false;
             return null;
         }
