@@ -202,7 +202,7 @@ public class LootBox : MonoBehaviour
 			}
 			clothingLootId = prize.Id();
 			clothingLootType = prize.type;
-			clothingLootVisual = (GameObject)Instantiate(prize.worldModel);
+			clothingLootVisual = Instantiate(prize.worldModel);
 			MeshRenderer[] clothingMeshes = clothingLootVisual.GetComponentsInChildren<MeshRenderer>();
 			if (clothingMeshes.Length > 0)
 			{
