@@ -38,9 +38,9 @@ public class GroupableObstacle : MonoBehaviour {
 
 			// Half extents grown by 10% so neighbours that just touch still overlap; e.g. a 2 m
 			// box probes 1.1 m each side.
-			Collider[] groupedColliders = Physics.OverlapBox (overlapBounds.center, groupingBounds.size * 0.5f * 1.1f, savedRotation, 1 << LayerMask.NameToLayer ("Obstacles"));
+			Collider[] overlappedColliders = Physics.OverlapBox (overlapBounds.center, groupingBounds.size * 0.5f * 1.1f, savedRotation, 1 << LayerMask.NameToLayer ("Obstacles"));
 
-			foreach (Collider overlappedCollider in groupedColliders) {
+			foreach (Collider overlappedCollider in overlappedColliders) {
 				if (!collidersForGroup.Contains (overlappedCollider)) {
 					// Neighbours join only with exactly equal rotation, unless this or the
 					// neighbour is a corner piece.
