@@ -39,14 +39,14 @@ public class GrenadeSlot : MonoBehaviour {
 			// Deactivating only when something was compared avoids resetting animators every frame
 			// with nothing shown.
 			if (this.currentComparisonPickup != null) {
-				foreach (Animator i in animator) {
-					i.SetBool ("Active", false);
+				foreach (Animator a in animator) {
+					a.SetBool ("Active", false);
 				}
 			}
 		} else {
-			foreach (Animator i in animator) {
-				if (!i.GetBool ("Active")) {
-					i.SetBool ("Active", true);
+			foreach (Animator a in animator) {
+				if (!a.GetBool ("Active")) {
+					a.SetBool ("Active", true);
 				}
 			}
 		}
