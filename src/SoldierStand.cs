@@ -84,8 +84,7 @@ public class SoldierStand : MonoBehaviour {
             b.RigClothing(shoesObject, true, false);
         }
 
-        Gun g = Gun.CreateFromDescriptor(Gun.DefaultDescriptor());
-        b.RigGun(g);
+        b.RigGun(Gun.CreateFromDescriptor(Gun.DefaultDescriptor()));
 
 
         StartCoroutine(WaitThenChangeLayer(b));
