@@ -92,8 +92,7 @@ public class MenuStart : Menu {
 
         // Only from the second opening on, with a 3 in 10 chance.
         if ((UnityEngine.Random.Range(0,10) < 3) && (showFlag > 0)){
-            AndroidJavaClass cls = new AndroidJavaClass("org.roid.sharp.ILBridge");
-            cls.CallStatic("mediaLoadInter");
+            new AndroidJavaClass("org.roid.sharp.ILBridge").CallStatic("mediaLoadInter");
         }
 
         inviteToggleAnim.gameObject.SetActive(false);
@@ -189,8 +188,7 @@ public class MenuStart : Menu {
         // The banner is requested only on the first opening, before the counter is incremented.
         if (showFlag == 0)
         {
-            AndroidJavaClass cls = new AndroidJavaClass("org.roid.sharp.ILBridge");
-            cls.CallStatic("mediaLoadBanner");
+            new AndroidJavaClass("org.roid.sharp.ILBridge").CallStatic("mediaLoadBanner");
         }
         showFlag++;
 
