@@ -242,7 +242,7 @@ public class MenuMatchOverMP : Menu
             killCountValueText.text = string.Format("{0}", kills.ToString());
             // Example: an uncommon shirt, a rare rifle and a common pistol give 20 + 30 + 0 = 50
             // out of 90. The shown value is ceil(55.6) = 56%.
-            gearValueText.text = string.Format("{0}%", Mathf.CeilToInt((float)gearScore / (float)Mathf.Max(1, gearScoreMax) * 100f));
+            gearValueText.text = string.Format("{0}%", Mathf.CeilToInt((float)gearScore / Mathf.Max(1, gearScoreMax) * 100f));
         }
 
         donePopulate = true;
@@ -313,11 +313,11 @@ public class MenuMatchOverMP : Menu
         // Example: rank 1 of 10, 4 kills at 100 per bot, gear 50/90 gives 100 + 44.4 + 27.8, which
         // rounds to 172.
         points = Mathf.RoundToInt(
-                        (100f * Mathf.InverseLerp((float)outOf, 1f, rank))
+                        (100f * Mathf.InverseLerp(outOf, 1f, rank))
                         +
-                        (pointsPerBot * Mathf.InverseLerp(0f, (float)outOf - 1f, (float)kills))
+                        (pointsPerBot * Mathf.InverseLerp(0f, outOf - 1f, kills))
                         +
-                        (50f * Mathf.InverseLerp(0, (float)gearScoreMax, (float)gearScore)));
+                        (50f * Mathf.InverseLerp(0, gearScoreMax, gearScore)));
         // Points are kept within 5..250.
         if (points < 5)
         {
