@@ -8,15 +8,15 @@ public class HealthPickup : WorldPickup
 	{
 		if(!PhotonNetwork.isMasterClient) return null;
 		
-		HealthPickup f = PhotonNetwork.InstantiateSceneObject("Prefabs/HealthPickup", Vector3.down * 10, Quaternion.identity, 0, new object[0]).GetComponent<HealthPickup>();
+		HealthPickup pickup = PhotonNetwork.InstantiateSceneObject("Prefabs/HealthPickup", Vector3.down * 10, Quaternion.identity, 0, new object[0]).GetComponent<HealthPickup>();
 
-		if(f != null)
+		if(pickup != null)
 		{
-			f.photonView.RPC("SetUp", PhotonTargets.All);
-			f.isHidden = false;
+			pickup.photonView.RPC("SetUp", PhotonTargets.All);
+			pickup.isHidden = false;
 		}
 
-		return f;
+		return pickup;
 	}
 	
 	public override void OnPhotonPlayerConnected(PhotonPlayer newPlayer)
@@ -49,13 +49,13 @@ public class HealthPickup : WorldPickup
 
 		if(isHidden && crateId == -1) return;
 		
-		PhotonView photonView = PhotonView.Find(pickerId);
+		PhotonView pickerView = PhotonView.Find(pickerId);
 
-		if(photonView != null)
+		if(pickerView != null)
 		{
 			NetworkedPlayer picker;
 
-			if(NetworkedPlayer.TryGetFromPhotonView(photonView, out picker))
+			if(NetworkedPlayer.TryGetFromPhotonView(pickerView, out picker))
 			{
 				if(picker != null)
 				{
