@@ -7,8 +7,7 @@ public class RoofSelect : MonoBehaviour
 {
 	private void Start()
 	{
-		Collider[] componentsInChildren = GetComponentsInChildren<Collider>();
-		foreach (Collider collider in componentsInChildren)
+		foreach (Collider collider in GetComponentsInChildren<Collider>())
 		{
 			collider.enabled = false;
 		}
