@@ -12,8 +12,7 @@ public class ImpactEffect : DestroyAfter {
 
 	protected virtual void PreDestroy(){
 		// The true flag includes inactive children, so their particles stop too.
-		ParticleSystem[] ps = GetComponentsInChildren<ParticleSystem>(true);
-		foreach(ParticleSystem p in ps){
+		foreach(ParticleSystem p in GetComponentsInChildren<ParticleSystem>(true)){
 			p.Stop();
 		}
 	}
