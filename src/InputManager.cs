@@ -161,8 +161,6 @@ public class InputManager : MonoBehaviour {
 	}
 
 	public void OnTouchEnd(Gesture g){
-		Vector2 pos = g.NormalizedPosition();
-
 		// Releases from untracked fingers fall through both branches and change nothing.
 		if(g.fingerIndex == moveIndex){
 			moveIndex = -1;
