@@ -133,8 +133,7 @@ public class Gun : MonoBehaviour {
 		float dps = 0.0f;
 		while (currentTime < maxSmgAngle) {
 			dps += actualDamage;
-			float burstPeriod = BurstPeriod (actualPeriod, this.type, this.bursts, actualShots);
-			currentTime += burstPeriod;
+			currentTime += BurstPeriod (actualPeriod, this.type, this.bursts, actualShots);
 			actualShots++;
 			// Keeps the shot index inside the burst so BurstPeriod sees the burst position.
 			actualShots %= bursts;
@@ -213,7 +212,7 @@ public class Gun : MonoBehaviour {
 				} else {
 					// Pistol and shotgun follow-up shots are fast: a 0.6 s period with 3 bursts
 					// gives 0.1 s.
-					period = 0.5f * period / (float)bursts;
+					period = 0.5f * period / bursts;
 				}
 				break;
 			case Gun.Type.SMG:
