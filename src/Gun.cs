@@ -430,15 +430,15 @@ public class Gun : MonoBehaviour {
 
 	public static Gun.GunDescriptor GenerateBonusDescriptor () {
 		string gunId = PrefabFactory.Instance ().RandomBonusGunId ();
-		Gun self = PrefabFactory.Instance().CreateGunPrefab(gunId).GetComponent<Gun>();
+		Gun gun = PrefabFactory.Instance().CreateGunPrefab(gunId).GetComponent<Gun>();
 
 		// Bonus guns are common or uncommon at 7 to 3 odds.
-		self.Generate (Util.WeightedChoice<Rarity>(new float[] { 7, 3 }, new Rarity[] 
+		gun.Generate (Util.WeightedChoice<Rarity>(new float[] { 7, 3 }, new Rarity[] 
 			{ Rarity.COMMON, Rarity.UNCOMMON }));
 
-		Gun.GunDescriptor result = self.descriptor;
+		Gun.GunDescriptor result = gun.descriptor;
 		// The descriptor survives; the temporary gun instance is destroyed.
-		GameObject.Destroy (self.gameObject);
+		GameObject.Destroy (gun.gameObject);
 
 		return result;
 	}
@@ -488,14 +488,14 @@ public class Gun : MonoBehaviour {
 		// loop ends even when no ids are found.
 		while (attachmentCount > 0 && availableTypes.Count > 0) {
 
-			GunAttachment.Type type = availableTypes[UnityEngine.Random.Range(0, availableTypes.Count)];
-			string attachment = PrefabFactory.Instance ().RandomAttachmentId (this.type, type, this.attachmentWhiteList, this.attachmentBlackList);
+			GunAttachment.Type attachmentType = availableTypes[UnityEngine.Random.Range(0, availableTypes.Count)];
+			string attachment = PrefabFactory.Instance ().RandomAttachmentId (this.type, attachmentType, this.attachmentWhiteList, this.attachmentBlackList);
 
 			if (!string.IsNullOrEmpty (attachment)) {
 				attachments.Add (attachment);
 				attachmentCount--;
 			}
-			availableTypes.Remove (type);
+			availableTypes.Remove (attachmentType);
 		}
 
 
