@@ -37,7 +37,7 @@ public class RewardBox : MonoBehaviour
 	[SerializeField]
 	private Text coinPrizeText;
 
-	private int num;
+	private int coinPrize;
 
 	private bool startMenu;
 
@@ -135,8 +135,8 @@ public class RewardBox : MonoBehaviour
 		this.coinAmount.SetTrigger("Open");
 		SoundManager.PlaySound2D(GameSound.Menu_DailyPrize, 1f);
 		// The integer overload excludes the top value, so the prize is 20 to 32 coins.
-		this.num = Random.Range(20, 33);
-		this.coinPrizeText.text = "+" + this.num.ToString();
+		this.coinPrize = Random.Range(20, 33);
+		this.coinPrizeText.text = "+" + this.coinPrize.ToString();
 		this.opening = true;
 		StartCoroutine(GiveCoins());
 	}
@@ -145,7 +145,7 @@ public class RewardBox : MonoBehaviour
 	{
 		// The delay lets the open animation play before the coins are added.
 		yield return new WaitForSeconds(1.75f);
-		GameController.GetCoins(this.num);
+		GameController.GetCoins(this.coinPrize);
 		this.prizeNum++;
 		// The count is saved before the next wait is chosen, so a restart keeps the later, longer
 		// wait.
@@ -177,8 +177,7 @@ public class RewardBox : MonoBehaviour
 		this.anim.SetBool("Ready", false);
 		this.availableAnim.SetBool("Ready", false);
 		this.opening = false;
-		AndroidJavaClass androidJavaClass = new AndroidJavaClass("org.roid.sharp.ILBridge");
-		androidJavaClass.CallStatic("mediaLoadInter");
+		new AndroidJavaClass("org.roid.sharp.ILBridge").CallStatic("mediaLoadInter");
 	}
 
 	public void CheckTime()
