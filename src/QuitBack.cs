@@ -7,10 +7,10 @@ public class QuitBack : BackButton
 {
 	public override void Press()
 	{
-		AndroidJavaClass unityClass = new AndroidJavaClass("org.roid.sharp.ILBridge");
+		AndroidJavaClass bridgeClass = new AndroidJavaClass("org.roid.sharp.ILBridge");
 		AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 		// The bridge's static exit method is passed the current Unity Android activity.
 		AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-		unityClass.CallStatic("exit", currentActivity);
+		bridgeClass.CallStatic("exit", currentActivity);
 	}
 }
