@@ -133,8 +133,7 @@ public class Gun : MonoBehaviour {
 		float dps = 0.0f;
 		while (currentTime < maxSmgAngle) {
 			dps += actualDamage;
-			float burstPeriod = BurstPeriod (actualPeriod, this.type, this.bursts, actualShots);
-			currentTime += burstPeriod;
+			currentTime += BurstPeriod (actualPeriod, this.type, this.bursts, actualShots);
 			actualShots++;
 			// Keeps the shot index inside the burst so BurstPeriod sees the burst position.
 			actualShots %= bursts;
@@ -213,7 +212,7 @@ public class Gun : MonoBehaviour {
 				} else {
 					// Pistol and shotgun follow-up shots are fast: a 0.6 s period with 3 bursts
 					// gives 0.1 s.
-					period = 0.5f * period / (float)bursts;
+					period = 0.5f * period / bursts;
 				}
 				break;
 			case Gun.Type.SMG:
@@ -431,15 +430,15 @@ public class Gun : MonoBehaviour {
 
 	public static Gun.GunDescriptor GenerateBonusDescriptor () {
 		string gunId = PrefabFactory.Instance ().RandomBonusGunId ();
-		Gun self = PrefabFactory.Instance().CreateGunPrefab(gunId).GetComponent<Gun>();
+		Gun gun = PrefabFactory.Instance().CreateGunPrefab(gunId).GetComponent<Gun>();
 
 		// Bonus guns are common or uncommon at 7 to 3 odds.
-		self.Generate (Util.WeightedChoice<Rarity>(new float[] { 7, 3 }, new Rarity[] 
+		gun.Generate (Util.WeightedChoice<Rarity>(new float[] { 7, 3 }, new Rarity[] 
 			{ Rarity.COMMON, Rarity.UNCOMMON }));
 
-		Gun.GunDescriptor result = self.descriptor;
+		Gun.GunDescriptor result = gun.descriptor;
 		// The descriptor survives; the temporary gun instance is destroyed.
-		GameObject.Destroy (self.gameObject);
+		GameObject.Destroy (gun.gameObject);
 
 		return result;
 	}
@@ -489,14 +488,14 @@ public class Gun : MonoBehaviour {
 		// loop ends even when no ids are found.
 		while (attachmentCount > 0 && availableTypes.Count > 0) {
 
-			GunAttachment.Type type = availableTypes[UnityEngine.Random.Range(0, availableTypes.Count)];
-			string attachment = PrefabFactory.Instance ().RandomAttachmentId (this.type, type, this.attachmentWhiteList, this.attachmentBlackList);
+			GunAttachment.Type attachmentType = availableTypes[UnityEngine.Random.Range(0, availableTypes.Count)];
+			string attachment = PrefabFactory.Instance ().RandomAttachmentId (this.type, attachmentType, this.attachmentWhiteList, this.attachmentBlackList);
 
 			if (!string.IsNullOrEmpty (attachment)) {
 				attachments.Add (attachment);
 				attachmentCount--;
 			}
-			availableTypes.Remove (type);
+			availableTypes.Remove (attachmentType);
 		}
 
 
