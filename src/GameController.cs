@@ -28,7 +28,7 @@ public class GameController : MonoBehaviour
     public class DBRestoreResponse
     {
         [System.Serializable]
-        public class i
+        public class ProfileItem
         {
             [System.Serializable]
             public class StringSet
@@ -61,7 +61,7 @@ public class GameController : MonoBehaviour
             public String friendId;
         }
 
-        public i Item;
+        public ProfileItem Item;
     }
 
     private static GameType _selectedGameType = GameType.SOLO;
@@ -292,9 +292,9 @@ public class GameController : MonoBehaviour
             "}}," +
             "\"TableName\": \"GunsRoyale\"}}",
             string.Format("{0}:{1}", userIdPrefix, googlePlayUserId), unlockedIdsMarshalled,
-            ammoLevel, armorLevel, coinMultLevel, speedLevel, JsonUtility.ToJson(new DBRestoreResponse.i.String { S = playerName }),
+            ammoLevel, armorLevel, coinMultLevel, speedLevel, JsonUtility.ToJson(new DBRestoreResponse.ProfileItem.String { S = playerName }),
             numCoins, numGems, PlayerPrefs.GetInt("highScore", 0), PlayerPrefs.GetInt("trophyUnlocked", 0),
-            PlayerPrefs.GetString("friendId"), JsonUtility.ToJson(new DBRestoreResponse.i.String { S = storedPlayerName }), friendsListMarshalled);
+            PlayerPrefs.GetString("friendId"), JsonUtility.ToJson(new DBRestoreResponse.ProfileItem.String { S = storedPlayerName }), friendsListMarshalled);
 
         DynamoDBHTTP.Instance().SendWWWRequest(DBOperation.PUT, bodyStr, OnSaveStateStored);
     }

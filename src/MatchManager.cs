@@ -151,7 +151,7 @@ public class MatchManager : Photon.PunBehaviour {
 				}
 			}
 		} while (anyAlive);
-		yield return EndWithResults(Instance().RemainingTeams() + 1, Instance().Totalteams());
+		yield return EndWithResults(Instance().RemainingTeams() + 1, Instance().TotalTeams());
 	}
 
 	/// <summary>
@@ -1180,7 +1180,7 @@ public class MatchManager : Photon.PunBehaviour {
 		return totalPlayers;
 	}
 
-	public int Totalteams() {
+	public int TotalTeams() {
 		return totalTeams;
 	}
 

@@ -70,7 +70,7 @@ public class NetworkManagerWiz : MonoBehaviour, IChatClientListener {
 		DontDestroyOnLoad(gameObject);
 		instance = this;
 		EnterOfflineMode(false);
-		foreach (string friend in JsonUtility.FromJson<GameController.DBRestoreResponse.i.StringSet>("{\"SS\":" + PlayerPrefs.GetString("friendsList", "[]") + "}").SS) {
+		foreach (string friend in JsonUtility.FromJson<GameController.DBRestoreResponse.ProfileItem.StringSet>("{\"SS\":" + PlayerPrefs.GetString("friendsList", "[]") + "}").SS) {
 			AddFriend(friend, null);
 		}
 	}

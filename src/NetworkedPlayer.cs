@@ -433,7 +433,7 @@ public class NetworkedPlayer : Photon.PunBehaviour {
 	private static IEnumerator EndWonMatch() {
 		yield return new WaitForSeconds(1.0f);
 		MatchManager match = MatchManager.Instance();
-		yield return match.EndWithResults(1, match.gameType == GameType.SOLO ? match.TotalPlayers() : match.Totalteams());
+		yield return match.EndWithResults(1, match.gameType == GameType.SOLO ? match.TotalPlayers() : match.TotalTeams());
 	}
 
 	/// <summary>

@@ -119,7 +119,7 @@ public class MatchTests
         List<NetworkedPlayer> players = match.NetworkedPlayers();
         Assert.All(players, np => Assert.True(np.HasTeam()));
         Assert.All(players.GroupBy(np => np.teamId), team => Assert.Equal(size, team.Count()));
-        Assert.Equal(16 / size, match.Totalteams());
+        Assert.Equal(16 / size, match.TotalTeams());
         NetworkedPlayer me = MatchRun.Me;
         Assert.All(players.Where(np => np != me && np.IsTeammate(me)), mate => Assert.True(Vector3.Distance(mate.nextSpawnPosition, me.nextSpawnPosition) <= 10.01f));
     }
